@@ -7,7 +7,6 @@ using System.Net.NetworkInformation;
 using Crestron.SimplSharp;
 using Crestron.Infrastructure;
 
-using Crestron.SimplSharp.CrestronSockets;
 using Crestron.Logos.SplusObjects;
 
 namespace Crestron.Logos.SplusObjects

@@ -5,9 +5,8 @@ using System.Threading;
 
 using Crestron.SimplSharp;
 using Crestron.SimplSharp.CrestronIO;
-using Crestron.SimplSharp.CrestronSockets;
 using Crestron.SimplSharp.CrestronLogger;
-using Crestron.Logos.Interfaces;
+using System.Diagnostics;
 using Crestron.Logos.SplusObjects;
 
 namespace Crestron.Logos.SplusObjects

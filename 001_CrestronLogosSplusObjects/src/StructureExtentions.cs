@@ -5,8 +5,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Crestron.Infrastructure;
 using Crestron.Logos.SplusLibrary;
-using Crestron.Logos.SplusObjects.CrestronIO;
-using Crestron.Logos.SplusObjects.DebuggingObjects;
 using Crestron.SimplSharp;
 using Crestron.SimplSharp.CrestronIO;
 

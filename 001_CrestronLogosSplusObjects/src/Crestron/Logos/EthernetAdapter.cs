@@ -2,9 +2,8 @@ using System;
 using System.Text;
 using Microsoft.Win32;
 using Crestron.Infrastructure;
-using Crestron.Infrastructure.EthernetCommandUtilityNativeInterface;
+using static Crestron.Infrastructure.EthernetCommandUtilityNativeInterface;
 using Crestron.SimplSharp;
-using Crestron.SimplSharp.CrestronSockets;
 
 namespace Crestron.Logos
 {
@@ -15,7 +14,7 @@ namespace Crestron.Logos
     {
         private static StringBuilder csSubnetMaskString = new StringBuilder(20);
         private static StringBuilder csIPAddressMaskString = new StringBuilder(20);
-        private static CCriticalSection lockCriticalSection = new CCriticalSection();
+        private static Crestron.Infrastructure.CCriticalSection lockCriticalSection = new Crestron.Infrastructure.CCriticalSection();
         private static StringBuilder lanSubnetMaskString;
         private static StringBuilder lanIPAddressMaskString;
         public static bool bDoCheckForIPAddressBlocking = false;

@@ -6,10 +6,8 @@ using Crestron.Infrastructure;
 using Crestron.Infrastructure.Linux;
 using Microsoft.Win32;
 using Crestron.Logos;
-using Crestron.Logos.SplusEngine;
 using Crestron.Logos.SplusObjects;
 using Crestron.SimplSharp.CrestronLogger;
-using Crestron.Logos.SplusTCP;
 using System.Diagnostics;
 
 namespace Crestron.Logos.SplusManager

@@ -414,7 +414,7 @@ namespace Crestron.Logos.SplusManager
 					foreach( KeyValuePair<uint, ISplusObject> dict in m_InstanceList )
 					{
 						SplusObject s = (SplusObject)dict.Value;
-						g -= s.LogicStatusChange;
+						OnLogicStatusChange -= s.LogicStatusChange;
 						s.OnPrintEvent -= this.PrintMessage;
                         s.OnLogMessageEvent -= this.SendLogMessage;
 						s.OnNVRAMChange -= this.UpdateModuleNVRAM;
