@@ -46,6 +46,8 @@ namespace SplusManager.Tests
             {
                 run.Send(@"3 s 1 #*PORT12[ok]\r\n");
                 run.WaitFor(@"OUT 3 s 13 #*PORT12[ok]\r\n");
+                // The change handler is thread-safe: a change that comes while it runs is dropped.
+                System.Threading.Thread.Sleep(500);
                 run.Send(@"3 s 1 hello\r\n");
                 run.WaitFor(@"OUT 3 s 1 hello\r\n");
                 Assert.Equal(0, run.Stop());

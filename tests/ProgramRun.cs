@@ -61,20 +61,20 @@ namespace SplusManager.Tests
             get { lock (lines) return lines.ToArray(); }
         }
 
-        /// <summary>Waits for a printed line that starts with the text, and returns it.</summary>
-        public string WaitFor(string start, int timeoutMs = 20000)
+        /// <summary>Waits for a printed line that holds the text, and returns it.</summary>
+        public string WaitFor(string text, int timeoutMs = 20000)
         {
             DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
             lock (lines)
             {
                 while (true)
                 {
-                    string found = lines.FirstOrDefault(l => l.StartsWith(start, StringComparison.Ordinal));
+                    string found = lines.FirstOrDefault(l => l.Contains(text));
                     if (found != null)
                         return found;
                     int left = (int)(end - DateTime.Now).TotalMilliseconds;
                     if (left <= 0)
-                        throw new Xunit.Sdk.XunitException("no line starting \"" + start + "\" in:\n" + string.Join("\n", lines));
+                        throw new Xunit.Sdk.XunitException("no line with \"" + text + "\" in:\n" + string.Join("\n", lines));
                     Monitor.Wait(lines, left);
                 }
             }

@@ -119,7 +119,7 @@ namespace Amib.Threading
         }
 
         /// <summary>
-        /// One header line, then one line a pool thread: "0x" and its managed thread id in 8 hex
+        /// One header line, then one line a pool thread, each ending in CR LF: "0x" and its managed thread id in 8 hex
         /// digits, the number of work items it ran, their average and longest time in ms, and the
         /// last one's method.
         /// </summary>
@@ -128,11 +128,11 @@ namespace Amib.Threading
             lock (m_lock)
             {
                 List<string> summary = new List<string>();
-                summary.Add(string.Format("{0,-10} {1,8} {2,10} {3,10} {4}", "ThreadId", "Items", "Avg(ms)", "Max(ms)", "Last work item"));
+                summary.Add(string.Format("{0,-10} {1,8} {2,10} {3,10} {4}\r\n", "ThreadId", "Items", "Avg(ms)", "Max(ms)", "Last work item"));
                 foreach (KeyValuePair<int, ProcessTime> entry in m_processTimes)
                 {
                     ProcessTime time = entry.Value;
-                    summary.Add(string.Format("0x{0:X8} {1,8} {2,10:F2} {3,10:F2} {4}",
+                    summary.Add(string.Format("0x{0:X8} {1,8} {2,10:F2} {3,10:F2} {4}\r\n",
                         entry.Key, time.Count, time.TotalMs / time.Count, time.MaxMs, time.LastWorkItem));
                 }
                 return summary;

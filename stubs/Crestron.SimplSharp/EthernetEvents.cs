@@ -21,14 +21,13 @@ namespace Crestron.SimplSharp
 
     public class EthernetEventArgs : EventArgs
     {
-        // Kept for the library that receives the arguments; nothing in the repo reads them yet.
-        private readonly eEthernetEventType m_eventType;
-        private readonly EthernetAdapterType m_adapter;
-
         public EthernetEventArgs(eEthernetEventType ethernetEventType, EthernetAdapterType ethernetAdapter)
         {
-            m_eventType = ethernetEventType;
-            m_adapter = ethernetAdapter;
+            EthernetEventType = ethernetEventType;
+            EthernetAdapter = ethernetAdapter;
         }
+
+        public eEthernetEventType EthernetEventType { get; private set; }
+        public EthernetAdapterType EthernetAdapter { get; private set; }
     }
 }

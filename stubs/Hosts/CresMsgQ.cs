@@ -112,6 +112,18 @@ namespace Crestron.Infrastructure
     public class WatchDogInterface
     {
         /// <summary>
+        /// A system event the system manager reports to the program.
+        /// </summary>
+        public static event Action<Crestron.SimplSharp.eSystemEventType> SystemEventReceived;
+
+        internal static void RaiseSystemEvent(Crestron.SimplSharp.eSystemEventType systemEvent)
+        {
+            Action<Crestron.SimplSharp.eSystemEventType> handler = SystemEventReceived;
+            if (handler != null)
+                handler(systemEvent);
+        }
+
+        /// <summary>
         /// A program runs when the process ID it recorded in the registry is a live process.
         /// </summary>
         public bool IsSpecifiedProgramRunning(uint programNumber)

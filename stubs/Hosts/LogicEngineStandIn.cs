@@ -4,6 +4,9 @@
 //   <symbol> d|a|s|p <join> <value>   sets a digital, analog or string input, or a parameter
 //   pause | resume                    sends that logic status
 //   stop (or end of input)            logic status STOPPED, then the program-stopping event
+//   system <event>                    the system manager reports a system event (eSystemEventType)
+//   syslog changed|connected|disconnected  the remote syslog service signals that event, then
+//                                     the syslog status it leaves is printed
 //   anything else                     a console command, e.g. "SPLUSTASKS"
 // Joins are 1-based on the lines and 0-based in the messages. String values take the escapes
 // \r \n \t \\ and \xHH. The message layout is the manager's (SplusManager.Start.cs).
@@ -64,6 +67,10 @@ namespace Crestron.Infrastructure
                         SendStatus(StatusPaused);
                     else if (text.Equals("resume", StringComparison.OrdinalIgnoreCase))
                         SendStatus(StatusResumed);
+                    else if (text.StartsWith("system ", StringComparison.OrdinalIgnoreCase))
+                        WatchDogInterface.RaiseSystemEvent((Crestron.SimplSharp.eSystemEventType)Enum.Parse(typeof(Crestron.SimplSharp.eSystemEventType), text.Substring(7).Trim(), true));
+                    else if (text.StartsWith("syslog ", StringComparison.OrdinalIgnoreCase))
+                        RaiseSyslogEvent(text.Substring(7).Trim().ToLowerInvariant());
                     else if (char.IsDigit(text[0]))
                         SetInput(text);
                     else
@@ -77,6 +84,24 @@ namespace Crestron.Infrastructure
             SendStatus(StatusStopped);
             IntPtr stopping = NativeInterop.CoreDLL.CreateEvent(IntPtr.Zero, true, false, "SPLUS_PROGRAM_STOPPING_" + s_appNumber);
             NativeInterop.CoreDLL.SetEvent(stopping);
+        }
+
+        private static void RaiseSyslogEvent(string which)
+        {
+            string name = which == "changed" ? "__REMOTESYSLOG__CHANGESTATE__EVENT__" : which == "connected" ? "_RSYSLOGGER_SERVER_CONNECTED_"
+                : which == "disconnected" ? "_RSYSLOGGER_SERVER_DISCONNECTED_" : null;
+            if (name == null)
+                throw new FormatException("unknown syslog event " + which);
+            // The events are manual-reset: the service signals one, lets the program see it, and
+            // resets it.
+            IntPtr handle = NativeInterop.CoreDLL.CreateEvent(IntPtr.Zero, true, false, name);
+            NativeInterop.CoreDLL.SetEvent(handle);
+            Thread.Sleep(50);
+            NativeInterop.CoreDLL.ResetEvent(handle);
+            NativeInterop.CoreDLL.CloseHandle(handle);
+            Thread.Sleep(20);
+            ConsoleServiceInterface.PrintLine(string.Format("SYSLOG enabled={0} connected={1}",
+                Crestron.SimplSharp.InitialParametersClass.RemoteSyslogEnabled, Crestron.SimplSharp.InitialParametersClass.RemoteSyslogConnected));
         }
 
         private static void SetInput(string text)

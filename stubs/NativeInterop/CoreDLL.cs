@@ -110,6 +110,22 @@ namespace NativeInterop
         }
 
         /// <summary>
+        /// Resets the event of a handle from CreateEvent (the host stand-ins pulse named events).
+        /// </summary>
+        internal static bool ResetEvent(IntPtr handle)
+        {
+            EventEntry entry;
+            lock (s_lock)
+            {
+                if (!s_events.TryGetValue(handle, out entry))
+                {
+                    return false;
+                }
+            }
+            return entry.Event.Reset();
+        }
+
+        /// <summary>
         /// Waits for one (or, with waitAll, every) event of the first count handles; a negative
         /// timeout waits forever. Returns WAIT_OBJECT_0 plus the index of the signalled event (the
         /// lowest when several are), 0x102 on timeout, and -1 for a handle that is not an event.

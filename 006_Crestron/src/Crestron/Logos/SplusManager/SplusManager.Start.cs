@@ -88,18 +88,22 @@ namespace Crestron.Logos.SplusManager
             }
 
             watchdog = new WatchDogInterface();
+            WatchDogInterface.SystemEventReceived += systemEvent => CrestronInvoke.BeginInvoke(SystemEventCallback, new SystemEventArgs(systemEvent));
+            m_mtSetProgramEvent = typeof(CrestronEnvironment).GetMethod("SetProgramEvent", BindingFlags.Static | BindingFlags.NonPublic);
+            m_mtSetSystemEvent = typeof(CrestronEnvironment).GetMethod("SetSystemEvent", BindingFlags.Static | BindingFlags.NonPublic);
+            m_mtSetEthernetEvent = typeof(CrestronEnvironment).GetMethod("SetEthernetEvent", BindingFlags.Static | BindingFlags.NonPublic);
             m_ThreadPool = new SmartThreadPool(m_MaxNumSmartThreadCount);
-
-            m_IncomingMsg = new CresMsgQMessage(SPLUS_DATA_PACKET_STRING_OFFSET + (int)SplusInterfaceConstants.MAX_SERIAL_SIGNAL_LEN * 2);
-            FromLogicMsgQ = new CresMsgQ(String.Format("SPLUS_FROM_LOGIC_{0:00}", m_appNumber), SPLUS_LOGIC_INTERFACE_APP_DEFINES.LOGIC_TO_SPLUS_MAX_INPUT_QUE_ENTRIES, m_IncomingMsg.Data.Length);
-            ToLogicMsgQ = new CresMsgQ(String.Format("SPLUS_TO_LOGIC_{0:00}", m_appNumber), SPLUS_LOGIC_INTERFACE_APP_DEFINES.SPLUS_TO_LOGIC_MAX_INPUT_QUE_ENTRIES, m_IncomingMsg.Data.Length);
-            FromLogicMsgQ.DataOnQueueChanged += new System.EventHandler(FromLogicMsgQ_DataOnQueueChanged);
 
             processor = new CmdProcessorSplus(this);
             ConsoleService = new ConsoleServiceCEClient();
             ((CmdProcessorSplus)processor).IsServiceAvailable = ConsoleService.RegisterCmdProcessorWithInstance(ref processor);
             mth_SplusCommandProcMainThread = new Thread(SplusCommandProcMainThread) { IsBackground = true, Name = "SplusCommandProc" };
             mth_SplusCommandProcMainThread.Start();
+
+            m_IncomingMsg = new CresMsgQMessage(SPLUS_DATA_PACKET_STRING_OFFSET + (int)SplusInterfaceConstants.MAX_SERIAL_SIGNAL_LEN * 2);
+            FromLogicMsgQ = new CresMsgQ(String.Format("SPLUS_FROM_LOGIC_{0:00}", m_appNumber), SPLUS_LOGIC_INTERFACE_APP_DEFINES.LOGIC_TO_SPLUS_MAX_INPUT_QUE_ENTRIES, m_IncomingMsg.Data.Length);
+            ToLogicMsgQ = new CresMsgQ(String.Format("SPLUS_TO_LOGIC_{0:00}", m_appNumber), SPLUS_LOGIC_INTERFACE_APP_DEFINES.SPLUS_TO_LOGIC_MAX_INPUT_QUE_ENTRIES, m_IncomingMsg.Data.Length);
+            FromLogicMsgQ.DataOnQueueChanged += new System.EventHandler(FromLogicMsgQ_DataOnQueueChanged);
 
             m_programStoppingEventPtr = CoreDLL.CreateEvent(IntPtr.Zero, true, false, String.Format("SPLUS_PROGRAM_STOPPING_{0:00}", m_appNumber));
             m_hLetIdleTaskRunEvent = CoreDLL.CreateEvent(IntPtr.Zero, false, false, null);
@@ -118,6 +122,8 @@ namespace Crestron.Logos.SplusManager
             {
                 Thread.Sleep(50);
             }
+            // The program-stopping event ends the remote-syslog thread.
+            m_remoteSyslogStateChangedThread.Join(5000);
         }
 
         /// <summary>
@@ -437,9 +443,24 @@ namespace Crestron.Logos.SplusManager
             }
             else if (status == SPLUS_INTERFACE_LOGIC_STATUS_ENUM.SPLUS_INTERFACE_LOGIC_STOPPED)
             {
-                // Modules blocked waiting for initialization see STOPPED and give up.
+                // Modules blocked waiting for initialization see STOPPED and give up; the library
+                // hears Stopping before the manager stops.
                 InitializationCompleteEvent.Set();
-                m_bManagerRunning = false;
+                CrestronInvoke.BeginInvoke(state =>
+                {
+                    try
+                    {
+                        ProgramEventCallback(state);
+                    }
+                    catch (Exception e)
+                    {
+                        Logger.Exception("SIMPL+: program stopping event", e);
+                    }
+                    finally
+                    {
+                        m_bManagerRunning = false;
+                    }
+                }, new ProgramStatusEventArgs(eProgramStatusEventType.Stopping));
             }
         }
 
