@@ -324,7 +324,7 @@ namespace Crestron.Logos.SplusObjects
                             return new CrestronString(str1, this.StringEncoding, 0, m_Owner);
                         }
 
-                        sw.Reset();
+                        sw.Restart();
                     }
 
                     // The next search starts matchStr.Length characters before the end, so a
@@ -351,7 +351,7 @@ namespace Crestron.Logos.SplusObjects
                             return new CrestronString(str1, this.StringEncoding, 0, m_Owner);
                         }
 
-                        sw.Reset();
+                        sw.Restart();
                     }
 
                     if (!m_BufferReadyEvent.WaitOne(timeout, false))
@@ -472,7 +472,7 @@ namespace Crestron.Logos.SplusObjects
                             return -2;
                         }
 
-                        sw.Reset();
+                        sw.Restart();
                     }
 
                     if (Length() > matchStr.Length)
@@ -494,7 +494,7 @@ namespace Crestron.Logos.SplusObjects
                             return -2;
                         }
 
-                        sw.Reset();
+                        sw.Restart();
                     }
 
                     if (!m_BufferReadyEvent.WaitOne(timeout, false))
@@ -625,7 +625,7 @@ namespace Crestron.Logos.SplusObjects
                             return new CrestronString(str, this.StringEncoding, 0, m_Owner);
                         }
 
-                        sw.Reset();
+                        sw.Restart();
                     }
 
                     if (!WaitForInput(timeout))
@@ -645,7 +645,7 @@ namespace Crestron.Logos.SplusObjects
                             return new CrestronString(str, this.StringEncoding, 0, m_Owner);
                         }
 
-                        sw.Reset();
+                        sw.Restart();
                     }
 
                     if (!m_BufferReadyEvent.WaitOne(timeout, false))
@@ -735,7 +735,7 @@ namespace Crestron.Logos.SplusObjects
                             return -2; 
                         }
 
-                        sw.Reset();
+                        sw.Restart();
                     }
 
                     if (!WaitForInput(timeout))
@@ -755,7 +755,7 @@ namespace Crestron.Logos.SplusObjects
                             return -2; 
                         }
 
-                        sw.Reset();
+                        sw.Restart();
                     }
 
                     if (!m_BufferReadyEvent.WaitOne(timeout, false))

@@ -158,8 +158,8 @@ namespace Crestron.Logos.SplusObjects
         #endregion
         #endregion
         #region For Device Id/String APIs
-        private int m_iBufferReadyEventShortTimeOut;
-        private int m_iBufferReadyEventLongTimeOut;
+        private int m_iBufferReadyEventShortTimeOut = BUFFER_READY_WAIT_SHORT_TIMEOUT_MS;
+        private int m_iBufferReadyEventLongTimeOut = BUFFER_READY_WAIT_LONG_TIMEOUT_MS;
         public int BufferReadyEventShortTimeOut { get { return m_iBufferReadyEventShortTimeOut; } }
         public int BufferReadyEventLongTimeOut { get { return m_iBufferReadyEventLongTimeOut; } }
         #endregion
@@ -581,7 +581,7 @@ namespace Crestron.Logos.SplusObjects
 
             catch (KeyNotFoundException e)
             {
-                String errString = String.Format("UpdateOutputRamp - Received Exception: {0}", e);
+                String errString = String.Format("UpdateInputRamp - Received Exception: {0}", e);
                 Error(errString);
             }
         }
