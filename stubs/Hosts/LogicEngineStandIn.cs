@@ -2,11 +2,15 @@
 // the two message queues, and the console. It reads the program's standard input one line at a
 // time and prints every output change, as the README describes:
 //   <symbol> d|a|s|p <join> <value>   sets a digital, analog or string input, or a parameter
+//   <symbol> r <join> <target> <time>  ramps an analog input to target in time (1/100 s)
 //   pause | resume                    sends that logic status
 //   stop (or end of input)            logic status STOPPED, then the program-stopping event
 //   anything else                     a console command, e.g. "SPLUSTASKS"
 // Joins are 1-based on the lines and 0-based in the messages. String values take the escapes
 // \r \n \t \\ and \xHH. The message layout is the manager's (SplusManager.Start.cs).
+// What it holds answers the queries: an input is defined once a line has set it, an output once
+// a module (or a ramp) has driven it, a parameter once a p line has given it; a parameter's value
+// serves an integer parameter when it is a number (else a type mismatch) and a string one as text.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -16,7 +20,7 @@ using Crestron.Console;
 
 namespace Crestron.Infrastructure
 {
-    internal static class LogicEngineStandIn
+    internal static partial class LogicEngineStandIn
     {
         public const string ToLogicQueuePrefix = "SPLUS_TO_LOGIC_";
         private const int TypeSignal = 1, TypeQuery = 2, TypeQueryResponse = 3, TypeLogicStatus = 4;
@@ -26,7 +30,7 @@ namespace Crestron.Infrastructure
         private const int Digital = 0, Analog = 1, Serial = 2, IntegerParameter = 3, StringParameter = 4, AnalogOutput = 6, CresnetPacket = 8;
         private const int QueryCurrentValue = 0, QueryInputDefined = 1, QueryOutputDefined = 2, QueryEndOfQuery = 3, QueryEndOfQueryResponse = 4;
         private const int StatusInitialized = 0, StatusPaused = 1, StatusResumed = 2, StatusStopped = 3;
-        private const int ErrorIndexNotDefined = -1;
+        private const int ErrorIndexNotDefined = -1, ErrorTypeMismatch = -2;
 
         private static CresMsgQ s_fromLogic, s_toLogic;
         private static bool s_started;
@@ -100,11 +104,10 @@ namespace Crestron.Infrastructure
                     Send(Message(TypeSignal, symbol, Serial, join, decoded.Length, decoded));
                     break;
                 case "p":
-                    uint integer;
-                    if (uint.TryParse(value, out integer))
-                        Hold(symbol, IntegerParameter, join, (int)integer);
-                    else
-                        Hold(symbol, StringParameter, join, Unescape(value));
+                    Hold(symbol, StringParameter, join, Unescape(value));
+                    break;
+                case "r":
+                    RampInput(symbol, join, value.Split(' '));
                     break;
                 default:
                     throw new FormatException("unknown signal kind " + fields[1]);
@@ -126,7 +129,7 @@ namespace Crestron.Infrastructure
                     if (type == TypeSignal)
                         OutputChanged(symbol, signalType, join, value, data, s_message.Length);
                     else if (type == TypeQuery)
-                        Answer(symbol, signalType, join, BitConverter.ToInt32(data, QueryTypeOffset));
+                        Answer(symbol, signalType, join, BitConverter.ToInt32(data, QueryTypeOffset), data);
                 }
             }
         }
@@ -153,7 +156,7 @@ namespace Crestron.Infrastructure
         /// <summary>
         /// Answers a module's query from what this logic engine holds.
         /// </summary>
-        private static void Answer(uint symbol, int signalType, uint join, int queryType)
+        private static void Answer(uint symbol, int signalType, uint join, int queryType, byte[] data)
         {
             object held;
             string text = null;
@@ -172,14 +175,18 @@ namespace Crestron.Infrastructure
                     bool found;
                     lock (s_held)
                         found = s_held.TryGetValue(Key(symbol, signalType, join, signalType == AnalogOutput), out held);
+                    uint number;
                     if (!found)
                         value = signalType == AnalogOutput ? 0 : ErrorIndexNotDefined;
+                    else if (signalType == IntegerParameter)
+                        value = uint.TryParse((string)held, out number) ? (int)number : ErrorTypeMismatch;
                     else if (held is string)
                         text = (string)held;
                     else
                         value = (int)held;
                     break;
                 default:
+                    AnswerRamp(symbol, signalType, join, queryType, data);
                     return;
             }
             Send(Message(TypeQueryResponse, symbol, signalType, join, value, text, queryType));
@@ -196,10 +203,10 @@ namespace Crestron.Infrastructure
                 ConsoleServiceInterface.PrintLine("ERROR: queue from logic is full");
         }
 
-        private static byte[] Message(int type, uint symbol, int signalType, uint join, int value, string text, int queryType = 0)
+        private static byte[] Message(int type, uint symbol, int signalType, uint join, int value, string text, int queryType = 0, byte[] data = null)
         {
-            byte[] payload = text == null ? new byte[0] : Encoding.GetEncoding(28591).GetBytes(text);
-            byte[] message = new byte[text == null && type != TypeQueryResponse ? 24 : DataOffset + payload.Length];
+            byte[] payload = data ?? (text == null ? new byte[0] : Encoding.GetEncoding(28591).GetBytes(text));
+            byte[] message = new byte[text == null && data == null && type != TypeQueryResponse ? 24 : DataOffset + payload.Length];
             int[] header = { message.Length, type, (int)symbol, signalType, (int)join, value };
             for (int i = 0; i < header.Length; i++)
                 Buffer.BlockCopy(BitConverter.GetBytes(header[i]), 0, message, i * 4, 4);
@@ -215,7 +222,7 @@ namespace Crestron.Infrastructure
 
         private static string Key(uint symbol, int signalType, uint join, bool output)
         {
-            return (output ? "out/" : "in/") + symbol + "/" + (signalType == AnalogOutput ? Analog : signalType) + "/" + join;
+            return (output ? "out/" : "in/") + symbol + "/" + (signalType == AnalogOutput ? Analog : signalType == IntegerParameter ? StringParameter : signalType) + "/" + join;
         }
 
         private static void Hold(uint symbol, int signalType, uint join, object value, bool output = false)

@@ -123,7 +123,8 @@ namespace Crestron.Logos.SplusManager
         /// <summary>
         /// Reads the program's instance list: one S+ instance a line, as
         /// "symbol assembly class instanceName referenceID [join=value ...]"; '#' starts a comment.
-        /// A parameter value that is a number is an integer parameter, any other a string one.
+        /// A parameter's join is 1-based; its value serves a string parameter as text and an
+        /// integer parameter as the number it is.
         /// </summary>
         private void LoadModules()
         {
@@ -168,9 +169,8 @@ namespace Crestron.Logos.SplusManager
             for (int i = 5; i < fields.Length; i++)
             {
                 string[] pair = fields[i].Split(new char[] { '=' }, 2);
-                parameterDataFound data = new parameterDataFound { joinNumber = Convert.ToUInt32(pair[0]) };
-                if (!UInt32.TryParse(pair[1], out data.uintData))
-                    data.stringData = pair[1];
+                parameterDataFound data = new parameterDataFound { joinNumber = Convert.ToUInt32(pair[0]) - 1, stringData = pair[1] };
+                UInt32.TryParse(pair[1], out data.uintData);
                 parameters.Add(data);
             }
             if (parameters.Count > 0)
@@ -192,7 +192,7 @@ namespace Crestron.Logos.SplusManager
             module.ModuleKeepAlive = ModuleKeepAlive;
             module.SpawnThread = (function, args) => m_ThreadPool.QueueWorkItem(function, args);
             module.SpawnSocketThread = (function, socketEvent, info) => m_ThreadPool.QueueWorkItem(function, info);
-            module.SpawnGatherAsync = (function, args) => m_ThreadPool.QueueWorkItem(function, args);
+            module.SpawnGatherAsync = SpawnGatherAsync;
             module.SpawnFunctionMainThread = function => m_ThreadPool.QueueWorkItem(new SmartThreadSPLUSGLobalEventHandler(function), null);
             module.IncrementOrDecrementSmartThreadPool = IncrementOrDecrementSmartThreadPool;
             module.IncreaseThreadPriority = () => CoreDLL.SetThreadPriority(Thread.CurrentThread, SplusObject.SPLUS_INITIAL_PRIORITY);
