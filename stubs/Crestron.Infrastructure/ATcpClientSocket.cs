@@ -1,6 +1,6 @@
 // Stand-in for Crestron.Infrastructure.ATcpClientSocket of the platform SDK: the base of the
 // library's TCP client, with its receive buffer and its data, close and error callbacks. The
-// callback delegate names are this stand-in's own. Connecting and sending come in a later issue.
+// callback delegate names are this stand-in's own.
 using System;
 using System.Net;
 using System.Net.Sockets;
@@ -56,18 +56,44 @@ namespace Crestron.Infrastructure
             m_errorCallback = errorCallback;
         }
 
+        /// <summary>
+        /// Connects, blocking; false when the server cannot be reached. Once connected, a thread
+        /// hands each received chunk to the data callback, and when the connection ends, by
+        /// either side, calls the close callback once.
+        /// </summary>
         public bool ConnectTcpServer(IPAddress address, int port)
         {
-            throw new NotImplementedException("sockets: later issue");
-        }
-
-        public void Send(byte[] buffer, int offset, int count)
-        {
-            throw new NotImplementedException("sockets: later issue");
+            Socket socket = new Socket(address.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+            try
+            {
+                socket.Connect(address, port);
+            }
+            catch (SocketException)
+            {
+                socket.Close();
+                return false;
+            }
+            m_socket = socket;
+            new Thread(() => Receive(socket)) { IsBackground = true, Name = "TcpClientRcv" }.Start();
+            return true;
         }
 
         /// <summary>
-        /// Closes the connection, if there is one.
+        /// Throws a SocketException when not connected or when the send fails.
+        /// </summary>
+        public void Send(byte[] buffer, int offset, int count)
+        {
+            Socket socket = m_socket;
+            if (socket == null)
+            {
+                throw new SocketException((int)SocketError.NotConnected);
+            }
+            socket.Send(buffer, offset, count, SocketFlags.None);
+        }
+
+        /// <summary>
+        /// Closes the connection, if there is one; its receive thread then calls the close
+        /// callback.
         /// </summary>
         public void Disconnect()
         {
@@ -81,6 +107,36 @@ namespace Crestron.Infrastructure
         public void Dispose()
         {
             Disconnect();
+        }
+
+        private void Receive(Socket socket)
+        {
+            try
+            {
+                int count;
+                while ((count = socket.Receive(m_rawBuffer)) > 0)
+                {
+                    m_dataCallback(this, count);
+                }
+            }
+            catch (Exception e)
+            {
+                // A socket closed here or by the peer ends the loop; anything else is reported.
+                if (!(e is SocketException || e is ObjectDisposedException))
+                {
+                    m_errorCallback(this, e);
+                }
+            }
+            Interlocked.CompareExchange(ref m_socket, null, socket);
+            socket.Close();
+            try
+            {
+                m_closeCallback(this);
+            }
+            catch (Exception e)
+            {
+                m_errorCallback(this, e);
+            }
         }
     }
 }

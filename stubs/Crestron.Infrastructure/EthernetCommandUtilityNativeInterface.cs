@@ -1,6 +1,8 @@
 // Stand-in for Crestron.Infrastructure.EthernetCommandUtilityNativeInterface of the platform
-// SDK: the adapter enum, the count of the processor's own Ethernet adapters, and the port
-// forwards from the LAN side. This host has no NAT: the forwards are kept in a table.
+// SDK: the adapter enum, the count of the processor's own Ethernet adapters, the port forwards
+// from the LAN side and the link events of the adapters. This host has no NAT: the forwards are
+// kept in a table. The stand-in logic engine raises link events from its input lines.
+using System;
 using System.Collections.Generic;
 using System.Net;
 
@@ -39,6 +41,20 @@ namespace Crestron.Infrastructure
 
         // Forward key ("UDP 239.1.2.3:5000", "TCP *:8080") to the number of adds not yet removed.
         private static readonly Dictionary<string, int> s_portForwards = new Dictionary<string, int>();
+
+        /// <summary>
+        /// Raised when an adapter's link goes down (false) or up (true).
+        /// </summary>
+        public static event Action<ETHERNET_ADAPTERS, bool> LinkStatusChange;
+
+        internal static void RaiseLinkStatusChange(ETHERNET_ADAPTERS adapter, bool linkUp)
+        {
+            Action<ETHERNET_ADAPTERS, bool> handler = LinkStatusChange;
+            if (handler != null)
+            {
+                handler(adapter, linkUp);
+            }
+        }
 
         public static uint GetNumInternEthernetDevs()
         {

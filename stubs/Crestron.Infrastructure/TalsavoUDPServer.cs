@@ -1,14 +1,14 @@
 // Stand-in for Crestron.Infrastructure.TalsavoUDPServer of the platform SDK: the base of the
-// library's UDP server: its port, address, socket and the address checks it offers. Opening,
-// receiving and sending come in a later issue.
-using System;
+// library's UDP server: its port, address, socket and the address checks it offers. A derived
+// server supplies the socket (GetSocket) and takes the datagrams it receives.
 using System.Collections.Generic;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 
 namespace Crestron.Infrastructure
 {
-    public class TalsavoUDPServer
+    public abstract class TalsavoUDPServer
     {
         protected int m_iPortNumber;
         protected EndPoint m_RemoteEndPoint;
@@ -56,14 +56,35 @@ namespace Crestron.Infrastructure
             get { return m_isBroadcast; }
         }
 
+        /// <summary>
+        /// This host's own addresses; IPv6 ones only for a caller that supports IPv6.
+        /// </summary>
         public List<IPAddress> CurrentIPAddresses
         {
-            get { throw new NotImplementedException("sockets: later issue"); }
+            get
+            {
+                List<IPAddress> addresses = new List<IPAddress>();
+                foreach (UnicastIPAddressInformation unicast in Unicasts())
+                {
+                    if (m_supportsIPv6 || unicast.Address.AddressFamily == AddressFamily.InterNetwork)
+                    {
+                        addresses.Add(unicast.Address);
+                    }
+                }
+                return addresses;
+            }
         }
 
         public bool IsAddressOnSameNetwork(IPAddress address)
         {
-            throw new NotImplementedException("sockets: later issue");
+            foreach (UnicastIPAddressInformation unicast in Unicasts())
+            {
+                if (HostAdapters.IsOnNetworkOf(address, unicast))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         public bool IsIPAddressMulticast(IPAddress address)
@@ -75,9 +96,36 @@ namespace Crestron.Infrastructure
             return (address.GetAddressBytes()[0] & 0xF0) == 224;
         }
 
+        /// <summary>
+        /// The limited broadcast address, or the broadcast address of one of this host's IPv4
+        /// networks.
+        /// </summary>
         public bool IsIPAddressBroadcast(IPAddress address)
         {
-            throw new NotImplementedException("sockets: later issue");
+            if (address.Equals(IPAddress.Broadcast))
+            {
+                return true;
+            }
+            foreach (UnicastIPAddressInformation unicast in Unicasts())
+            {
+                if (unicast.Address.AddressFamily != AddressFamily.InterNetwork || address.AddressFamily != AddressFamily.InterNetwork)
+                {
+                    continue;
+                }
+                byte[] own = unicast.Address.GetAddressBytes();
+                byte[] mask = unicast.IPv4Mask.GetAddressBytes();
+                byte[] given = address.GetAddressBytes();
+                bool broadcast = true;
+                for (int i = 0; i < 4; i++)
+                {
+                    broadcast &= given[i] == (byte)(own[i] | ~mask[i]);
+                }
+                if (broadcast && !unicast.IPv4Mask.Equals(IPAddress.Broadcast))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         public void CallerSupportsIPv6()
@@ -90,29 +138,51 @@ namespace Crestron.Infrastructure
             m_supportsIPv6 = false;
         }
 
+        /// <summary>
+        /// Takes the socket GetSocket gives for the address, with the kind set first; false when
+        /// there is none.
+        /// </summary>
         public bool EnableServerConnection(IPAddress address, bool isMulticast, bool isBroadcast)
         {
-            throw new NotImplementedException("sockets: later issue");
+            m_isMulticast = isMulticast;
+            m_isBroadcast = isBroadcast;
+            m_activeSocket = GetSocket(address);
+            return m_activeSocket != null;
         }
 
+        /// <summary>
+        /// Closes the socket and forgets it.
+        /// </summary>
         public virtual bool DisableServerConnection()
         {
-            throw new NotImplementedException("sockets: later issue");
+            if (m_activeSocket != null)
+            {
+                m_activeSocket.Close();
+            }
+            m_activeSocket = null;
+            return true;
         }
 
-        public virtual void ProcessIncomingData(byte[] incomingBuffer, int incomingMessageLength)
-        {
-            throw new NotImplementedException("sockets: later issue");
-        }
+        public abstract void ProcessIncomingData(byte[] incomingBuffer, int incomingMessageLength);
 
-        public virtual Socket GetSocket(IPAddress ipAddress)
-        {
-            throw new NotImplementedException("sockets: later issue");
-        }
+        public abstract Socket GetSocket(IPAddress ipAddress);
 
+        /// <summary>
+        /// Sends one datagram to m_RemoteEndPoint; a failure throws a SocketException.
+        /// </summary>
         public void SendTo(byte[] data)
         {
-            throw new NotImplementedException("sockets: later issue");
+            m_activeSocket.SendTo(data, m_RemoteEndPoint);
+        }
+
+        private static List<UnicastIPAddressInformation> Unicasts()
+        {
+            List<UnicastIPAddressInformation> unicasts = new List<UnicastIPAddressInformation>();
+            foreach (NetworkInterface nic in NetworkInterface.GetAllNetworkInterfaces())
+            {
+                unicasts.AddRange(nic.GetIPProperties().UnicastAddresses);
+            }
+            return unicasts;
         }
     }
 }

@@ -135,7 +135,9 @@ namespace Crestron.Console
 
         /// <summary>
         /// Sends a command to the control system's own console and waits up to timeout ms for its
-        /// answer (0: do not wait). The host names are answered here from the name service.
+        /// answer (0: do not wait). The host name commands are answered here from the name
+        /// service: "RSLVHOSTNAME h" with "Resolve Success. address", "TESTDNS h" with
+        /// "Address = address", or a line without dots when h does not resolve.
         /// </summary>
         public bool SendCommandToControlSystem(string command, uint timeout, StringBuilder response)
         {
@@ -143,7 +145,11 @@ namespace Crestron.Console
             ConsoleServiceInterface.PrintLine("CPU " + command.Trim());
             if (words.Length == 2 && (words[0].ToUpperInvariant() == "RSLVHOSTNAME" || words[0].ToUpperInvariant() == "TESTDNS"))
             {
-                throw new NotImplementedException("host names: later issue");
+                IPAddress address = Crestron.Networking.HostNameSupport.ResolveHostNameViaDNSServer(words[1], false);
+                if (address == null)
+                    response.Append("ERROR: Unable to resolve host name\r\n");
+                else
+                    response.Append(words[0].ToUpperInvariant() == "TESTDNS" ? "Address = " : "Resolve Success. ").Append(address).Append("\r\n");
             }
             return true;
         }

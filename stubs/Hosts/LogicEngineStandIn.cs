@@ -3,6 +3,8 @@
 // time and prints every output change, as the README describes:
 //   <symbol> d|a|s|p <join> <value>   sets a digital, analog or string input, or a parameter
 //   pause | resume                    sends that logic status
+//   link down|up <adapter>            that adapter's link goes down or up (an ETHERNET_ADAPTERS
+//                                     name or number)
 //   stop (or end of input)            logic status STOPPED, then the program-stopping event
 //   anything else                     a console command, e.g. "SPLUSTASKS"
 // Joins are 1-based on the lines and 0-based in the messages. String values take the escapes
@@ -64,6 +66,8 @@ namespace Crestron.Infrastructure
                         SendStatus(StatusPaused);
                     else if (text.Equals("resume", StringComparison.OrdinalIgnoreCase))
                         SendStatus(StatusResumed);
+                    else if (text.StartsWith("link ", StringComparison.OrdinalIgnoreCase))
+                        RaiseLink(text.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
                     else if (char.IsDigit(text[0]))
                         SetInput(text);
                     else
@@ -77,6 +81,14 @@ namespace Crestron.Infrastructure
             SendStatus(StatusStopped);
             IntPtr stopping = NativeInterop.CoreDLL.CreateEvent(IntPtr.Zero, true, false, "SPLUS_PROGRAM_STOPPING_" + s_appNumber);
             NativeInterop.CoreDLL.SetEvent(stopping);
+        }
+
+        private static void RaiseLink(string[] words)
+        {
+            string state = words.Length == 3 ? words[1].ToLowerInvariant() : null;
+            if (state != "down" && state != "up")
+                throw new FormatException("expected link down|up <adapter>");
+            EthernetCommandUtilityNativeInterface.RaiseLinkStatusChange((EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS)Enum.Parse(typeof(EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS), words[2], true), state == "up");
         }
 
         private static void SetInput(string text)

@@ -29,5 +29,10 @@ namespace Crestron.Infrastructure.SMTP
         {
             m_fileName = fileName;
         }
+
+        internal string FileName
+        {
+            get { return m_fileName; }
+        }
     }
 }

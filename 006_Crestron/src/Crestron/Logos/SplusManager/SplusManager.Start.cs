@@ -109,6 +109,7 @@ namespace Crestron.Logos.SplusManager
 
             m_bManagerRunning = true;
             LoadModules();
+            EthernetCommandUtilityNativeInterface.LinkStatusChange += HandleSocketChangeEx;
 
             // Messages that came in while the modules loaded were left on the queue; take them now.
             InitializationCompleted = true;
@@ -118,6 +119,7 @@ namespace Crestron.Logos.SplusManager
             {
                 Thread.Sleep(50);
             }
+            DisconnectSocketsOnProgramStop();
         }
 
         /// <summary>
