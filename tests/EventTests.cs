@@ -14,13 +14,16 @@ namespace SplusManager.Tests
         }
 
         [Fact]
-        public void StoppingAndSystemEventsReachTheLibrary()
+        public void StoppingSystemAndLinkEventsReachTheLibrary()
         {
             using (ProgramRun run = new ProgramRun(Program()))
             {
                 run.WaitFor("Events ready");
                 run.Send("system DiskInserted");
                 run.WaitFor("System event DiskInserted");
+                run.Send("link down ETHERNET_ONBOARD_0", "link up ETHERNET_WIFI_0");
+                run.WaitFor("Ethernet event LinkDown EthernetLANAdapter");
+                run.WaitFor("Ethernet event LinkUp EthernetWIFIAdapter");
                 Assert.Equal(0, run.Stop());
                 run.WaitFor("Program event Stopping");
             }

@@ -1045,6 +1045,7 @@ namespace Crestron.Logos.SplusObjects
 
 					m_pUDPServerReceiveThread = new Thread (UDPServerReceiveFunction);
                     m_pUDPServerReceiveThread.Name = "UDPLSRcvThread";
+                    m_pUDPServerReceiveThread.IsBackground = true;
 				    if (InitialParametersClass.IsPlatformWindowsCe()) {										
 					    NativeInterop.CoreDLL.SetThreadPriority(m_pUDPServerReceiveThread, SplusObject.TCPAndUDPServerRcvThreadPriority);
 				    }

@@ -4,6 +4,8 @@
 //   <symbol> d|a|s|p <join> <value>   sets a digital, analog or string input, or a parameter
 //   <symbol> r <join> <target> <time>  ramps an analog input to target in time (1/100 s)
 //   pause | resume                    sends that logic status
+//   link down|up <adapter>            that adapter's link goes down or up (an ETHERNET_ADAPTERS
+//                                     name or number)
 //   stop (or end of input)            logic status STOPPED, then the program-stopping event
 //   system <event>                    the system manager reports a system event (eSystemEventType)
 //   syslog changed|connected|disconnected  the remote syslog service signals that event, then
@@ -75,6 +77,8 @@ namespace Crestron.Infrastructure
                         WatchDogInterface.RaiseSystemEvent((Crestron.SimplSharp.eSystemEventType)Enum.Parse(typeof(Crestron.SimplSharp.eSystemEventType), text.Substring(7).Trim(), true));
                     else if (text.StartsWith("syslog ", StringComparison.OrdinalIgnoreCase))
                         RaiseSyslogEvent(text.Substring(7).Trim().ToLowerInvariant());
+                    else if (text.StartsWith("link ", StringComparison.OrdinalIgnoreCase))
+                        RaiseLink(text.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
                     else if (char.IsDigit(text[0]))
                         SetInput(text);
                     else
@@ -106,6 +110,14 @@ namespace Crestron.Infrastructure
             Thread.Sleep(20);
             ConsoleServiceInterface.PrintLine(string.Format("SYSLOG enabled={0} connected={1}",
                 Crestron.SimplSharp.InitialParametersClass.RemoteSyslogEnabled, Crestron.SimplSharp.InitialParametersClass.RemoteSyslogConnected));
+        }
+
+        private static void RaiseLink(string[] words)
+        {
+            string state = words.Length == 3 ? words[1].ToLowerInvariant() : null;
+            if (state != "down" && state != "up")
+                throw new FormatException("expected link down|up <adapter>");
+            EthernetCommandUtilityNativeInterface.RaiseLinkStatusChange((EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS)Enum.Parse(typeof(EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS), words[2], true), state == "up");
         }
 
         private static void SetInput(string text)

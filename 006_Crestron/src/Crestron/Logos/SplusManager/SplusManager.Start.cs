@@ -113,6 +113,7 @@ namespace Crestron.Logos.SplusManager
 
             m_bManagerRunning = true;
             LoadModules();
+            EthernetCommandUtilityNativeInterface.LinkStatusChange += HandleSocketChangeEx;
 
             // Messages that came in while the modules loaded were left on the queue; take them now.
             InitializationCompleted = true;
@@ -124,6 +125,7 @@ namespace Crestron.Logos.SplusManager
             }
             // The program-stopping event ends the remote-syslog thread.
             m_remoteSyslogStateChangedThread.Join(5000);
+            DisconnectSocketsOnProgramStop();
         }
 
         /// <summary>
