@@ -300,7 +300,7 @@ namespace Crestron.Logos.SplusManager
                     SplusObject module = (SplusObject)instance;
                     RAMP_INFO ramp = signalType == SignalType_e.e_SIGNAL_TYPE_ANALOG_INPUT
                         ? module.m_AnalogInputList[joinNumber].m_rampInfo : module.m_AnalogOutputList[joinNumber].m_rampInfo;
-                    message = AppendPayload(message, RampToBytes(ramp));
+                    message = AppendPayload(message, DataExtractor.StructureToByteArray(ramp));
                 }
             }
             SendToLogic(message);
@@ -498,21 +498,6 @@ namespace Crestron.Logos.SplusManager
             Encoding encoding = BitConverter.ToInt32(data, MSG_ENCODING_OFFSET) == (int)CrestronStringEncoding.eEncodingUTF16
                 ? Encoding.Unicode : Encoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE);
             return encoding.GetString(data, SPLUS_DATA_PACKET_STRING_OFFSET, Math.Max(0, count));
-        }
-
-        private static byte[] RampToBytes(RAMP_INFO ramp)
-        {
-            byte[] bytes = new byte[Marshal.SizeOf(typeof(RAMP_INFO))];
-            GCHandle handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
-            try
-            {
-                Marshal.StructureToPtr(ramp, handle.AddrOfPinnedObject(), false);
-            }
-            finally
-            {
-                handle.Free();
-            }
-            return bytes;
         }
 
         private static RAMP_INFO BytesToRamp(byte[] data, int offset)
