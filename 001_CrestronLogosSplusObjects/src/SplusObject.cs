@@ -2685,7 +2685,7 @@ namespace Crestron.Logos.SplusObjects
             }
             if (!WasStartFileOperationsCalled())// very important
             {
-                Error("StartFileOperations should be called before reading file");
+                Error("StartFileOperations should be called before writing file");
                 return -3000;
             }
 
@@ -3628,7 +3628,7 @@ namespace Crestron.Logos.SplusObjects
             }
             if(!WasStartFileOperationsCalled())
             {
-                Error("StartFileOperations should be called before reading file");
+                Error("StartFileOperations should be called before writing file");
                 return -3000;
             }
             if(!IsFileBinary(FileHandle))
@@ -4091,7 +4091,8 @@ namespace Crestron.Logos.SplusObjects
 
         protected byte[] ConvertToByteArray<T>(T val, ref byte[] retval, int offset, bool shouldUseFixedOffsets, ref int finalArrayLen)
         {
-            Type ogType = val.GetType();
+            // Every kind of string (StringInput, StringOutput, ...) is written as a CrestronString.
+            Type ogType = val is CrestronString ? typeof(CrestronString) : val.GetType();
             IFormatProvider provider = new System.Globalization.CultureInfo("en-US", true);
             switch (ogType.Name)
             {
@@ -4220,7 +4221,7 @@ namespace Crestron.Logos.SplusObjects
                     }
                 case "CrestronString":
                     {
-                        CrestronString crestStr = (CrestronString)Convert.ChangeType(val, typeof(CrestronString), provider);
+                        CrestronString crestStr = (CrestronString)(object)val;
                         {
                             if (crestStr.StringEncoding == CrestronStringEncoding.eEncodingASCII)
                             {
@@ -4440,7 +4441,7 @@ namespace Crestron.Logos.SplusObjects
             }
             if (!WasStartFileOperationsCalled())
             {
-                Error("StartFileOperations should be called before reading file");
+                Error("StartFileOperations should be called before writing file");
                 return -3000;
             }
             if (!IsFileBinary(FileHandle))
@@ -4731,19 +4732,16 @@ namespace Crestron.Logos.SplusObjects
         #region LogicStatus
         public void LogicStatusChange(SPLUS_INTERFACE_LOGIC_STATUS_ENUM status)
         {
-            SPLUS_INTERFACE_LOGIC_STATUS_ENUM oldStatus = m_eLogicStatus;
             m_eLogicStatus = status;
-            // signal all of the functions that may be blocked.
-
-            if (((oldStatus == SPLUS_INTERFACE_LOGIC_STATUS_ENUM.SPLUS_INTERFACE_LOGIC_PAUSED) &&
-                (m_eLogicStatus == SPLUS_INTERFACE_LOGIC_STATUS_ENUM.SPLUS_INTERFACE_LOGIC_RESUMED)) ||
-                ((oldStatus == SPLUS_INTERFACE_LOGIC_STATUS_ENUM.SPLUS_INTERFACE_LOGIC_PAUSED) &&
-                (m_eLogicStatus == SPLUS_INTERFACE_LOGIC_STATUS_ENUM.SPLUS_INTERFACE_LOGIC_STOPPED)))
+            // The event stays closed while PAUSED and open otherwise, so leaving PAUSED releases
+            // every thread waiting in SourceCodeLine (a Set then Reset may wake none of them).
+            if (m_eLogicStatus == SPLUS_INTERFACE_LOGIC_STATUS_ENUM.SPLUS_INTERFACE_LOGIC_PAUSED)
             {
-                // Set then Reset releases every thread waiting in SourceCodeLine right now, while
-                // leaving the event closed for later waiters.
-                m_LogicResumed.Set();
                 m_LogicResumed.Reset();
+            }
+            else
+            {
+                m_LogicResumed.Set();
             }
         }
 

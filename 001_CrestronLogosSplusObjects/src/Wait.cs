@@ -28,8 +28,8 @@ namespace Crestron.Logos.SplusObjects
         public Wait(SplusObject owner, string WaitName, int WaitTime, TimerCallback Callback)
         {
             this.m_sWaitName = WaitName;
-            // WaitTime is in tenths of a second and the timer takes milliseconds, so 150 becomes
-            // 1500 ms.
+            // WaitTime is in hundredths of a second and the timer takes milliseconds, so 150
+            // becomes 1500 ms.
             m_iWaitTime = WaitTime * 10;
             m_eWaitStatus = WaitStatusEnum.WAIT_INITIAL_STATE;
             m_Owner = owner;
@@ -70,7 +70,7 @@ namespace Crestron.Logos.SplusObjects
         /// <summary>
         ///      Reset the wait timer.
         /// </summary>
-        /// <param name="NewWaitTime">New waittime in tenths of second</param>
+        /// <param name="NewWaitTime">New waittime in hundredths of a second</param>
         public void Retime(int NewWaitTime)
         {
             // Retime restarts the full new time from now. A paused wait only stores the new time,

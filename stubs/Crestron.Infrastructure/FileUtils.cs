@@ -11,10 +11,13 @@ namespace Crestron.Infrastructure
 
         /// <summary>
         /// Appends path2 to path1 with one separator between them. A path2 that starts with a
-        /// separator is rooted and is returned as it is.
+        /// separator is rooted and is returned as it is. Both separators become this host's, so
+        /// System.IO splits the result.
         /// </summary>
         public static string CombinePaths(string path1, string path2)
         {
+            path1 = path1 == null ? null : path1.Replace('\\', Path.DirectorySeparatorChar);
+            path2 = path2 == null ? null : path2.Replace('\\', Path.DirectorySeparatorChar);
             if (string.IsNullOrEmpty(path1))
             {
                 return path2;
