@@ -108,6 +108,7 @@ namespace Crestron.Logos.SplusManager
             m_remoteSyslogStateChangedThread.Start();
 
             m_bManagerRunning = true;
+            OpenNvramDriver();
             LoadModules();
 
             // Messages that came in while the modules loaded were left on the queue; take them now.
@@ -269,14 +270,6 @@ namespace Crestron.Logos.SplusManager
         public void SendLogMessage(ErrorLogger.ECrestronErrorLevels level, string message)
         {
             ErrLogger.Log(level, message);
-        }
-
-        /// <summary>
-        /// Runs inside each module's Initialize: the module's NVRAM structure goes after the ones
-        /// before it, and gets back what the program's NVRAM held at start.
-        /// </summary>
-        public void UpdateModuleNVRAM(SplusObject module)
-        {
         }
 
         #region Logic engine messages

@@ -104,7 +104,7 @@ namespace Crestron.Logos.SplusManager
                     nvramSize = Convert.ToUInt32(args[2]);
 
                     // try to find nvram subkey
-                    nvramKey = Registry.LocalMachine.OpenSubKey(@"\drivers\builtin\nvram", true);
+                    nvramKey = Registry.LocalMachine.OpenSubKey(@"drivers\builtin\nvram", true);
                     // If the key is missing, the requested size is used unchecked.
                     if (nvramKey != null)
                     {
