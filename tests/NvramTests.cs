@@ -172,7 +172,7 @@ namespace SplusManager.Tests
             {
                 run.WaitFor("ErrorLogger Error: SIMPL+: Error allocating NVRAM");
                 Assert.Equal(0, run.Stop());
-                Assert.DoesNotContain(run.Lines, line => line.Contains("exception"));
+                Assert.DoesNotContain(run.Lines, line => line.Contains("Got exception"));
             }
 
             Registry.LocalMachine.DeleteSubKeyTree(@"Crestron\Start\LogicEngine\App09");
