@@ -4,7 +4,8 @@ set -u
 cd "$(dirname "$0")/.."
 export MONO_REGISTRY_PATH="$PWD/.registry"
 dotnet build SplusManager.slnx -nologo -v q || { echo "build failed"; exit 1; }
-runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
+packages=$(dotnet nuget locals global-packages -l | sed "s/^global-packages: //")
+runner="$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 rm -f obj/test-results.xml
 mono "$runner" bin/SplusManager.Tests.dll -noshadow -xml obj/test-results.xml "$@"
 [ -f obj/test-results.xml ] || { echo "0 passed, 0 failed"; exit 1; }
