@@ -159,8 +159,8 @@ namespace NativeInterop
         }
 
         /// <summary>
-        /// NVRAM device stand-in: see issue 5. No NVRAM device exists yet, so every request fails
-        /// (returns 0, nothing returned).
+        /// The Windows CE NVRAM device. This processor is not Windows CE (its NVRAM is the driver
+        /// NvramDll loads), so no such device is open and every request fails (0, nothing returned).
         /// </summary>
         public static int DeviceIoControlCE(int device, uint ioControlCode, byte[] inBuffer, uint inBufferSize,
             byte[] outBuffer, uint outBufferSize, ref uint bytesReturned, IntPtr overlapped)
