@@ -50,6 +50,12 @@ namespace SplusManager.Tests
                 System.Threading.Thread.Sleep(500);
                 run.Send(@"3 s 1 hello\r\n");
                 run.WaitFor(@"OUT 3 s 1 hello\r\n");
+                // A reply split across two changes is kept until its end arrives.
+                System.Threading.Thread.Sleep(500);
+                run.Send(@"3 s 1 #*PORT5[o");
+                System.Threading.Thread.Sleep(500);
+                run.Send(@"3 s 1 k]\r\n");
+                run.WaitFor(@"OUT 3 s 6 #*PORT5[ok]\r\n");
                 Assert.Equal(0, run.Stop());
             }
         }

@@ -122,14 +122,8 @@ namespace UserModule_SYNEVO
                         Functions.ClearBuffer ( FM_SWT_MOD___DOLLAR__ ) ; 
                         } 
                     
-                    else 
-                        {
-                        __context__.SourceCodeLine = 56;
-                        // An unfinished chunk is dropped, not kept for the next change. A line
-                        // split across two changes is therefore lost.
-                        Functions.ClearBuffer ( FM_SWT_MOD___DOLLAR__ ) ; 
-                        }
-                    
+                    // An unfinished chunk stays in the buffer, so a line split across two
+                    // changes is handled when its end arrives.
                     }
                 
                 
