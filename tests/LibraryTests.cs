@@ -1,3 +1,4 @@
+using System.Text;
 using Crestron.Logos.SplusLibrary;
 using Crestron.Logos.SplusObjects;
 using Xunit;
@@ -8,6 +9,17 @@ namespace SplusManager.Tests
     public class BareModule : SplusObject
     {
         public BareModule() : base("bare", "B1", CrestronStringEncoding.eEncodingASCII) { }
+
+        public byte[] Bytes(CrestronString[] strings)
+        {
+            return ConvertToByteArray(strings);
+        }
+
+        public byte[] Bytes(SplusStructureBase[] structures, byte[] buffer)
+        {
+            int length = 0;
+            return ConvertToByteArray(structures, ref buffer, 0, false, ref length);
+        }
     }
 
     public class TestNvram : SplusStructureBase
@@ -19,6 +31,27 @@ namespace SplusManager.Tests
         public TestNvram(SplusObject owner) : base(owner)
         {
             Name = new CrestronString(CrestronStringEncoding.eEncodingASCII, 16, owner);
+        }
+    }
+
+    public class TestPoint : SplusStructureBase
+    {
+        [SplusStructAttribute(0, false, true)] public ushort X;
+
+        public TestPoint(SplusObject owner, ushort x) : base(owner)
+        {
+            X = x;
+        }
+    }
+
+    public class TestRoute : SplusStructureBase
+    {
+        [SplusStructAttribute(0, true, true)] public TestPoint[] Points;
+        [SplusStructAttribute(1, false, true)] public ushort After;
+
+        public TestRoute(SplusObject owner) : base(owner)
+        {
+            Points = new[] { new TestPoint(owner, 0), new TestPoint(owner, 0) };
         }
     }
 
@@ -113,6 +146,58 @@ namespace SplusManager.Tests
             Assert.Equal(0, module.Divide(7, 0));
             Assert.Equal(1u, module.Mod(7u, 2u));
             Assert.Equal(0u, module.Mod(7u, 0u));
+        }
+
+        [Fact]
+        public void StringsCopyCompareRemoveAndAppend()
+        {
+            // Strings holding the same text are equal, and hash alike.
+            CrestronString copy = new CrestronString(Str("abcdef").Mid(2, 3));
+            Assert.True(Str("bcd").Equals(copy));
+            Assert.Equal(Str("bcd").GetHashCode(), copy.GetHashCode());
+            Assert.False(Str("bce").Equals(copy));
+
+            StringOutput output = new StringOutput(1, module);
+            Assert.True(output == Str(""));
+            Assert.False(output != Str(""));
+
+            CrestronString unowned = new CrestronString("abc", 10, null);
+            Assert.Equal("", unowned.Remove(5, false).ToString());
+            Assert.Equal("abc", unowned.ToString());
+
+            CrestronString limited = new CrestronString("abc", 10, null);
+            limited.MaxCapacity = 5;
+            limited.AppendValue(new StringBuilder("defgh"));
+            Assert.Equal("abcde", limited.ToString());
+
+            // A value longer than a buffer input keeps its newest characters.
+            BufferInput buffer = new BufferInput(0, 5, module);
+            buffer.Value = new StringBuilder("ab");
+            buffer.Value = new StringBuilder("0123456789");
+            Assert.Equal("56789", buffer.ToString());
+        }
+
+        [Fact]
+        public void ArraysAndStructureArraysSerializeEachElement()
+        {
+            byte[] strings = module.Bytes(new[] { Str("ab"), Str("c") });
+            Assert.Equal(new byte[] { 2, 0, 0, 0, 1, 0, 0, 0, 2, 0, 0, 0, (byte)'a', (byte)'b', 1, 0, 0, 0, 1, 0, 0, 0, (byte)'c' }, strings);
+
+            TestPoint[] points = { new TestPoint(module, 1), new TestPoint(module, 2) };
+            foreach (TestPoint point in points)
+                point.PopulateCustomAttributeList(false);
+            Assert.Equal(new byte[] { 8, 0, 0, 0, 1, 0, 2, 0 }, module.Bytes(points, new byte[8]));
+
+            // Packed layout: the field after a structure array is read where it was written.
+            TestRoute route = new TestRoute(module) { After = 77 };
+            route.Points[1].X = 5;
+            route.PopulateCustomAttributeList(false);
+            byte[] bytes = route.ConvertToByteArray(false);
+            TestRoute read = new TestRoute(module);
+            read.PopulateCustomAttributeList(false);
+            read.ConvertFromByteArray(bytes, false);
+            Assert.Equal((ushort)5, read.Points[1].X);
+            Assert.Equal((ushort)77, read.After);
         }
 
         [Fact]

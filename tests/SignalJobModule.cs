@@ -143,13 +143,13 @@ namespace SplusManager.Tests
             return Job(info, () => Print("gather async {0}\r\n", packets.GatherAsync("\r", Gathered, 100)));
         }
 
-        // Each match is taken and the gather rearmed; a timeout ends it.
+        // Each match but "last" is taken and the gather rearmed; a timeout ends it.
         private object Gathered(object info)
         {
             GatherEventArgs args = (GatherEventArgs)info;
             return Job(null, () =>
             {
-                Print("gathered {0} [{1}] rearm {2}\r\n", args.Results, Show(args.RxString), args.Results == 1 ? packets.RearmGather() : 0);
+                Print("gathered {0} [{1}] rearm {2}\r\n", args.Results, Show(args.RxString), args.Results == 1 && args.RxString != "last\r" ? packets.RearmGather() : 0);
             });
         }
 

@@ -69,8 +69,18 @@ namespace SplusManager.Tests
                 run.Send(@"9 s 2 three\r");
                 run.WaitFor(@"gathered 1 [three\r] rearm 0");
                 run.WaitFor("gathered 0 [] rearm 0");
-                run.Send("9 d 6 1");
+                // No timeout is reported after a match that is not rearmed, nor for a gather that
+                // was replaced or removed.
+                run.Send("9 d 5 0", "9 d 5 1", @"9 s 2 last\r");
+                run.WaitFor(@"gathered 1 [last\r] rearm 0");
+                foreach (string push in new[] { "9 d 5 0", "9 d 5 1", "9 d 5 0", "9 d 5 1", "9 d 6 1" })
+                {
+                    System.Threading.Thread.Sleep(200);
+                    run.Send(push);
+                }
                 run.WaitFor("remove 0 -1");
+                System.Threading.Thread.Sleep(1500);
+                Assert.Single(run.Lines, line => line.Contains("gathered 0"));
                 Assert.Equal(0, run.Stop());
             }
         }

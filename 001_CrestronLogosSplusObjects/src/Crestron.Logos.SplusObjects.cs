@@ -85,10 +85,8 @@ namespace Crestron.Logos.SplusObjects
                 if (append == true)
                 {
                     int StringFree = m_bufferSize - SocketRxBuf.Len();
-                    // Integer division: (m_bufferSize - StringFree) / m_bufferSize is 0 until the
-                    // buffer is completely full, then 1, so the percentage is only ever 0 or 100.
-                    // With a 1000-byte buffer holding 990 bytes this gives 0, not 99.
-                    float PercentFull_Temp = (((m_bufferSize - StringFree) / m_bufferSize) * 100);
+                    // With a 1000-byte buffer holding 990 bytes this gives 99.
+                    float PercentFull_Temp = ((((float)(m_bufferSize - StringFree)) / m_bufferSize) * 100);
                     if (PercentFull_Temp < SocketRxBuf.BUFFER_FULL_PERCENT_LIMIT)
                     {
                         if (StringFree >= incomingMessageLength) {

@@ -23,7 +23,7 @@ namespace Crestron.Logos.SplusObjects
         public const int FILE_CURR_VER = 1;       // The current version is what we always write out on new files
 
         //These offsets are from the start of the file itself, not the data segment
-        public const int FILE_NVRAM_MAGIC_OFFSET = 8;
+        public const int FILE_NVRAM_MAGIC_OFFSET = 0;
         public const int FILE_NVRAM_VERSION_OFFSET = 4;
 
         public FileDetails(FileStream fs, bool binary, bool isWriteOnly)

@@ -163,8 +163,9 @@ namespace Crestron.Logos.SplusObjects
 
             // A maxCapacity of 0 means no limit: _maxCapacity becomes int.MaxValue and the builder
             // starts with room for 128 characters. Through the (string, owner) constructor an
-            // empty string also gets capacity 0, so it is unlimited too.
-            if (maxCapacity == 0)
+            // empty string also gets capacity 0, so it is unlimited too. A copy of an unlimited
+            // string passes int.MaxValue, and is unlimited in the same way.
+            if (maxCapacity == 0 || maxCapacity == int.MaxValue)
             {
                 this.m_sbFieldInfo = null;
                 _maxCapacity = int.MaxValue;
@@ -203,7 +204,8 @@ namespace Crestron.Logos.SplusObjects
             }
             else if (this.m_sValue.Length < length || length <= 0)
             {
-                this.m_Owner.Error("Invalid remove length: {0}  String length : {1}\r\n", length, this.m_sValue.Length);
+                if (this.m_Owner != null)
+                    this.m_Owner.Error("Invalid remove length: {0}  String length : {1}\r\n", length, this.m_sValue.Length);
                 str = new CrestronString(string.Empty, Owner);
             }
             else
@@ -361,10 +363,9 @@ namespace Crestron.Logos.SplusObjects
                         this.m_Owner.Error("Overflow. Capacity = {0}. Length = {1}\r\n",
                             this.MaxCapacity, this.Value.Length + newString.Length);
                     }
-                    // Unlike the string overload, this appends everything and then cuts the length
-                    // back to MaxCapacity. The resulting content is the same: the leading part of
-                    // the new text that fits.
-                    this.Value.Append(newString);
+                    // As in the string overload, only the leading part of the new text that fits
+                    // is appended, so a builder that holds MaxCapacity as its own limit takes it.
+                    this.Value.Append(newString.ToString(), 0, this.MaxCapacity - this.Value.Length);
                     this.Value.Length = this.MaxCapacity;
                 }
                 else
@@ -374,7 +375,7 @@ namespace Crestron.Logos.SplusObjects
             }
             catch
             {
-                if (this.m_Owner.IsShowExtraEnabled)
+                if (this.m_Owner != null && this.m_Owner.IsShowExtraEnabled)
                 {
                     this.m_Owner.Error("AppendValue: Capacity=" + MaxCapacity + " original=" + Value.Length + " new = " + newString.Length);
                 }
@@ -721,12 +722,12 @@ namespace Crestron.Logos.SplusObjects
 
         public override bool Equals(object obj)
         {
-            return Value.Equals(obj);
+            return obj is CrestronString ? this == (CrestronString)obj : Value.Equals(obj);
         }
 
         public override int GetHashCode()
         {
-            return Value.GetHashCode();
+            return Value.ToString().GetHashCode();
         }
         public static CrestronString operator +(CrestronString a, CrestronString b)
         {

@@ -14,8 +14,9 @@ namespace Crestron.Logos.SplusObjects
 		/// </summary>
 		public void PopulateDefaults()
 		{
-			// Defaults give a full-scale ramp from 0 to 65535 over a transition time of 500,
-			// marked runnable and not expired.
+			// Defaults give full-scale bounds 0 to 65535 and target 65535 over a transition time
+			// of 500, marked runnable and not expired. The base of 100000 lies outside the
+			// bounds, so the logic starts the ramp from the value the signal holds.
 			rampUpperBound = 65535;
 			rampLowerBound = 0;
 			rampBaseValue = 100000;

@@ -918,7 +918,9 @@ namespace Crestron.Logos.SplusObjects
 
 
             // Starting a new criteria replaces any earlier gather, and the earlier one's callback
-            // is not called.
+            // is not called: its timeout is stopped.
+            if (_gatherAsyncMatchCriteria != null)
+                _gatherAsyncMatchCriteria.PauseTimeoutTimer();
             _gatherAsyncMatchCriteria = new MatchCriteria(delimiter, timeout);
             _gatherAsyncMatchCriteria.GatherAsyncTimeout = GatherAsyncTimeout;
             matchHandler = handler;
@@ -974,11 +976,16 @@ namespace Crestron.Logos.SplusObjects
                 returnFlag = gatherReplace;
             }
 
+            // An earlier gather's timeout is stopped: it is replaced or, below, removed.
+            if (_gatherAsyncMatchCriteria != null)
+                _gatherAsyncMatchCriteria.PauseTimeoutTimer();
+
             // A count larger than the buffer can hold can never be met, so the request is rejected
             // with -1 and no gather stays armed.
             if (numOfCharacters > MaxCapacity)
             {
                 ResetGatherAsyncState();
+                _gatherAsyncMatchCriteria = null;
                 return gatherError;
             }
             
@@ -1020,6 +1027,8 @@ namespace Crestron.Logos.SplusObjects
                 return gatherError; // nothing to remove
             }
 
+            if (_gatherAsyncMatchCriteria != null)
+                _gatherAsyncMatchCriteria.PauseTimeoutTimer();
             ResetGatherAsyncState();
             _gatherAsyncMatchCriteria = null;
             retriggerArgs = null;
@@ -1101,8 +1110,10 @@ namespace Crestron.Logos.SplusObjects
 
                     GatherEventArgs gatherInfo = new GatherEventArgs(outBufferData.ToString(), 1u, this);
 
-                    // Waits until spawning is allowed, then clears the flag before spawning, so a
-                    // later arrival cannot report the same gather twice.
+                    // Stops the timeout and waits until spawning is allowed, then clears the flag
+                    // before spawning, so neither the timer nor a later arrival can report the
+                    // same gather twice.
+                    _gatherAsyncMatchCriteria.PauseTimeoutTimer();
                     _gatherAsyncMatchCriteria.WaitForSpawnEvent();
                     ResetGatherAsyncState();
                     m_Owner.SpawnGatherAsync(matchHandler, gatherInfo);
@@ -1155,7 +1166,8 @@ namespace Crestron.Logos.SplusObjects
             set
             {
                 // On overflow the oldest characters are dropped so the total fits. With 90 held,
-                // 20 arriving and a maximum of 100, the first 10 are removed.
+                // 20 arriving and a maximum of 100, the first 10 are removed. A value longer than
+                // the maximum keeps only its newest characters.
                 if (this.m_sValue.Length + value.Length > MaxCapacity)
                 {
                     int iLength = this.m_sValue.Length + value.Length;
@@ -1165,10 +1177,12 @@ namespace Crestron.Logos.SplusObjects
                     }
 
 
-                    this.m_sValue.Remove( 0, iLength - MaxCapacity);
+                    this.m_sValue.Remove( 0, Math.Min(iLength - MaxCapacity, this.m_sValue.Length));
                 }
 
                 this.m_sValue.Append(value);
+                if (this.m_sValue.Length > MaxCapacity)
+                    this.m_sValue.Remove(0, this.m_sValue.Length - MaxCapacity);
             }
         }
     }     

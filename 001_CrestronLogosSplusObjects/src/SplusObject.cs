@@ -331,7 +331,15 @@ namespace Crestron.Logos.SplusObjects
                     // check to see if this was a function main thread.
                     // if it is, pull out information from the context stored.
                     // if not, just return the thread's namespace-wide variable.
-                    m_ThreadList.TryGetValue(Thread.CurrentThread, out tempHolder);
+                    m_ThreadListCriticalSection.Enter();
+                    try
+                    {
+                        m_ThreadList.TryGetValue(Thread.CurrentThread, out tempHolder);
+                    }
+                    finally
+                    {
+                        m_ThreadListCriticalSection.Leave();
+                    }
                     if (tempHolder != null)
                     {
                         returnVal = tempHolder.SourceCodeLine;
@@ -3811,7 +3819,7 @@ namespace Crestron.Logos.SplusObjects
                                 }
                                 else
                                 {
-                                    strValue = System.Text.Encoding.GetEncoding(28591).GetString(localBuffer, 0, lenOfSerializedString); //typically 1 byte per char
+                                    strValue = System.Text.Encoding.GetEncoding(28591).GetString(localBuffer, srcOffset + 8, lenOfSerializedString); //typically 1 byte per char
                                 }
                                 crestStr.UpdateValue((CrestronString)strValue, (CrestronStringEncoding)encoding);
                                 return;
@@ -3824,7 +3832,7 @@ namespace Crestron.Logos.SplusObjects
                                 }
                                 else
                                 {
-                                    strValue = System.Text.Encoding.Unicode.GetString(localBuffer, 0, lenOfSerializedString); //2 bytes per char 
+                                    strValue = System.Text.Encoding.Unicode.GetString(localBuffer, srcOffset + 8, lenOfSerializedString); //2 bytes per char 
                                 }
                                 crestStr.UpdateValue((CrestronString)strValue, (CrestronStringEncoding)encoding);
                                 return;
@@ -3971,7 +3979,7 @@ namespace Crestron.Logos.SplusObjects
         {
             byte[] retval = null;
             int retLen = 0;
-            return ConvertToByteArray(arr, ref retval, 0, ref retLen);
+            return ConvertToByteArray(arr, ref retval, 0, false, ref retLen);
         }
 
         protected byte[] ConvertToByteArray(CrestronString[] arr, ref byte[] retval, int offset, bool shouldUseFixedOffsets, ref int finalArrayLen)
@@ -4072,7 +4080,7 @@ namespace Crestron.Logos.SplusObjects
 
             foreach (SplusStructureBase value in arr)
             {
-                value.ConvertToByteArray(ref byteArr, (uint)offset, shouldUseFixedOffsets, true, ref retBytesSize);
+                value.ConvertToByteArray(ref byteArr, (uint)(offset + finalArrayLen), shouldUseFixedOffsets, true, ref retBytesSize);
                 finalArrayLen += retBytesSize;
             }
             // The total length is written at the start only after all elements have been
@@ -4576,7 +4584,7 @@ namespace Crestron.Logos.SplusObjects
             // This converts from 1-based to 0-based. The value is put back before logging, so the
             // message shows the caller's index.
             SourceByte--;
-            if (SourceByte >= Source.Value.Length)
+            if (SourceByte < 0 || SourceByte >= Source.Value.Length)
             {
                 SourceByte++;
                 Error("Access outside source string in Byte(). Passed Index = {0}.  Current Length = {1}",

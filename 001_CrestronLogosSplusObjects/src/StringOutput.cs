@@ -125,7 +125,7 @@ namespace Crestron.Logos.SplusObjects
         /// <returns>true if the string values are equal and false if it isnot.</returns>
         public static bool operator ==(StringOutput a, CrestronString b)
         {
-            return a == b;
+            return (CrestronString)a == b;
         }
 
         /// <summary>

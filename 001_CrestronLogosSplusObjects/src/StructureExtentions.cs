@@ -152,9 +152,9 @@ namespace Crestron.Logos.SplusObjects
                             throw new CresException("Length of structure array read is different than existing length\r\n");
                         }
 
-                        // The count is not added to finalLen here, so finalLen counts only the
-                        // element bytes.
+                        // The count is added to finalLen, as the writer counts it.
                         currentLocation += 4;
+                        finalLen += 4;
 
                         foreach (var s in tempArrStructs)
                         {
@@ -462,6 +462,12 @@ namespace Crestron.Logos.SplusObjects
                         }
 
                         CrestronString[] tempVal = (CrestronString[])Convert.ChangeType(retVal, convertTo, format);
+                        // String arrays are never resized on read; the count has to match the
+                        // existing array, as for structure arrays.
+                        if (arrLen != tempVal.Length)
+                        {
+                            throw new CresException("Length of string array read is different than existing length\r\n");
+                        }
                         int tempSourceOffset = srcOffset + len;
                         destOffset = len;
 

@@ -158,8 +158,8 @@ namespace Crestron.Logos.SplusObjects
                     if (st != null)
                     {
                         // The remaining time shrinks by the running time: 1500 ms with 400 ms
-                        // elapsed leaves 1100 ms for Resume.
-                        m_iWaitTime -= (int)st.ElapsedMilliseconds;
+                        // elapsed leaves 1100 ms for Resume, and never goes below 0.
+                        m_iWaitTime = System.Math.Max(0, m_iWaitTime - (int)st.ElapsedMilliseconds);
                         st.Reset();
                     }
                     else

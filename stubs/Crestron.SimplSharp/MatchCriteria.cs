@@ -48,8 +48,8 @@ namespace Crestron.SimplSharp
 
         /// <summary>
         /// On a match, removes the matched text (up to and including the delimiter, or the first
-        /// numberOfCharacters characters) from data, returns it in matchedData and stops the
-        /// timeout, so a gather that matched is not reported again as timed out.
+        /// numberOfCharacters characters) from data and returns it in matchedData. The timeout
+        /// keeps running: the caller stops or restarts it.
         /// </summary>
         public bool CheckForMatch(StringBuilder data, out StringBuilder matchedData)
         {
@@ -77,7 +77,6 @@ namespace Crestron.SimplSharp
             }
             matchedData = new StringBuilder(data.ToString(0, count));
             data.Remove(0, count);
-            PauseTimeoutTimer();
             return true;
         }
 
