@@ -110,7 +110,7 @@ static int block_of(int handle)
     return handle >= 1 && handle <= MAX_HANDLES && bound[handle - 1] > 0 ? bound[handle - 1] - 1 : -1;
 }
 
-int NVRamManagerInterfaceOpen(intptr_t *handle)
+int NVRamManagerInterfaceOpen(int *handle)
 {
     int fd = load(), i;
 

@@ -10,7 +10,7 @@ namespace NativeInterop
     public class NvramDll
     {
         [DllImport("libNVRamManagerInterface.so")]
-        public static extern int NVRamManagerInterfaceOpen(out IntPtr handle);
+        public static extern int NVRamManagerInterfaceOpen(out int handle);
 
         [DllImport("libNVRamManagerInterface.so")]
         public static extern void NVRamManagerInterfaceClose(int handle);

@@ -27,12 +27,14 @@ namespace Crestron.Logos.SplusManager
             m_oNVRAMThreadWriteLockObject = new object();
             if (nvSize == 0)
                 return;
-            if (NvramDll.NVRamManagerInterfaceOpen(out nvrDriverHandle) == 0)
+            int handle;
+            if (NvramDll.NVRamManagerInterfaceOpen(out handle) == 0)
             {
                 ErrLogger.LogError("SIMPL+: Could not open the NVRAM driver\r\n");
                 nvrDriverHandle = (IntPtr)(-1);
                 return;
             }
+            nvrDriverHandle = (IntPtr)handle;
             RegistryKey key = Registry.LocalMachine.OpenSubKey(String.Format(@"Crestron\Start\LogicEngine\App{0:00}", m_appNumber), true);
             if (key != null)
             {
