@@ -141,5 +141,19 @@ namespace SplusManager.Tests
                 Assert.Equal(0, run.Stop());
             }
         }
+
+        [Fact]
+        public void LoggedMessageKeepsItsCase()
+        {
+            string logs = Path.Combine(Path.GetTempPath(), "splus-logs-" + System.Guid.NewGuid().ToString("N"));
+            Dictionary<string, string> environment = new Dictionary<string, string> { { "SPLUS_LOG_DIR", logs } };
+            using (ProgramRun run = new ProgramRun(Program("Case16"), null, environment))
+            {
+                run.Send("LOGGER ON 5", "LOGMESSAGE 5 Hello World", "LOGGERPRINT ALL");
+                run.WaitFor("--Log End--");
+                Assert.Contains(run.Lines, line => line.EndsWith("[5] Hello World "));
+                Assert.Equal(0, run.Stop());
+            }
+        }
     }
 }

@@ -346,8 +346,8 @@ namespace Crestron.Logos.SplusManager
         }
 
         /// <summary>
-        /// Console handler for LOGMESSAGE. The first word is the level and the rest is the message.
-        /// The whole line is lower-cased before splitting, so the logged text is always lower case.
+        /// Console handler for LOGMESSAGE. The first word is the level and the rest is the message,
+        /// logged with its case kept.
         /// </summary>
         internal void LoggerWriteFromConsole(uint param, uint transId, string cmd)
         {
@@ -381,7 +381,7 @@ namespace Crestron.Logos.SplusManager
                 string trimStr = cmd.Trim();
 
                 // Split the command on " ".
-                var paramsList = trimStr.ToLower().Split(' ').ToList<string>();
+                var paramsList = trimStr.Split(' ').ToList<string>();
                 // First parameter has to be the debug level. Remainder is the
                 // message to be written to the log
                 if (paramsList.Count < 2)
