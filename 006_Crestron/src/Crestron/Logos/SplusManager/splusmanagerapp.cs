@@ -702,10 +702,11 @@ namespace Crestron.Logos.SplusManager
 													iResult = NvramDll.NVRamManagerInterfaceClear(clearNvramParam.BeginBlock, clearNvramParam.NumBlocks, clearNvramParam.FreeMemory, clearNvramParam.Flush);
 												}
 
-												// Here, unlike the allocate, size and free-memory
-												// calls, a nonzero result counts as failure, and the
-												// loop moves on to the next slot.
-												if (iResult != 0)
+												// Here the DLL's clear, unlike its allocate, size and
+												// free-memory calls, returns nonzero on failure; the
+												// CE device call returns nonzero on success. On failure
+												// the loop moves on to the next slot.
+												if (InitialParametersClass.IsPlatformWindowsCe() ? iResult == 0 : iResult != 0)
 												{
 													ErrLogger.LogError(String.Format(" GetNVRAMMemory :  Unable to clear NVRAM memory for unregistered app Id  {0} \r\n", iAppIdIndex));
 													continue;
