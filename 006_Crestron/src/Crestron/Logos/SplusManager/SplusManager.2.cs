@@ -189,8 +189,18 @@ namespace Crestron.Logos.SplusManager
                             {
                                 // cmdID is used directly as the index into the commands table, so
                                 // command IDs must match the table positions used at registration.
-                                CommandWithCallback pCommand = (CommandWithCallback)split.commands[(int)cmdID];
-                                pCommand.function(param, transId, RecvBuffer.ToString());
+                                try
+                                {
+                                    CommandWithCallback pCommand = (CommandWithCallback)split.commands[(int)cmdID];
+                                    pCommand.function(param, transId, RecvBuffer.ToString());
+                                }
+                                catch (Exception e)
+                                {
+                                    // A command that fails, or an ID not in the table, is logged
+                                    // and the loop goes on with the next message.
+                                    if (!(e is ThreadAbortException))
+                                        Logger.Exception(" Splus Thread", e);
+                                }
 
                                 // The buffer is cleared after each dispatch so the next message
                                 // does not append to this one.
