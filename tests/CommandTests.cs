@@ -126,32 +126,18 @@ namespace SplusManager.Tests
                 run.Send("LOGGER ON 5 ONLY CONSOLE", "LOGGER");
                 run.WaitFor("Logger Mode Changed to CONSOLE");
                 run.WaitFor("Current Logger Debug Level: 5 ONLY");
-                run.Send("LOGMESSAGE 3 hello", "LOGMESSAGE 5 hello five");
+                run.Send("LOGMESSAGE 3 hello", "LOGMESSAGE 5 Hello Five");
                 run.WaitFor("Unable to log message.");
                 run.WaitFor("Message successfully logged.");
                 run.Send("LOGGERFLUSH", "LOGGERPRINT ALL");
                 run.WaitFor("Current Logger Buffer has been flushed to Log file.");
                 run.WaitFor("--Log End--");
-                Assert.Contains(run.Lines, line => line.EndsWith("[5] hello five ") && !line.StartsWith("Logger:"));
+                Assert.Contains(run.Lines, line => line.EndsWith("[5] Hello Five ") && !line.StartsWith("Logger:"));
                 Assert.DoesNotContain(run.Lines, line => line.Contains("[3] hello"));
                 run.Send("LOGGER ON", "LOGGER OFF", "LOGGERPRINT ?");
                 run.WaitFor("Incorrect Number of Parameters.");
                 run.WaitFor("Logger has been turned off.");
                 run.WaitFor("LOGGERPRINT[:program#] {ALL}");
-                Assert.Equal(0, run.Stop());
-            }
-        }
-
-        [Fact]
-        public void LoggedMessageKeepsItsCase()
-        {
-            string logs = Path.Combine(Path.GetTempPath(), "splus-logs-" + System.Guid.NewGuid().ToString("N"));
-            Dictionary<string, string> environment = new Dictionary<string, string> { { "SPLUS_LOG_DIR", logs } };
-            using (ProgramRun run = new ProgramRun(Program("Case16"), null, environment))
-            {
-                run.Send("LOGGER ON 5", "LOGMESSAGE 5 Hello World", "LOGGERPRINT ALL");
-                run.WaitFor("--Log End--");
-                Assert.Contains(run.Lines, line => line.EndsWith("[5] Hello World "));
                 Assert.Equal(0, run.Stop());
             }
         }
