@@ -8,7 +8,7 @@ namespace SplusManager.Tests
     /// <summary>
     /// A module with a TCP client, a TCP server and a UDP socket. String input 1 takes one command
     /// a change ("client addr port", "clientsend text", "clientclose", "listen addr port",
-    /// "serversend text", "udp addr port", "udpsend text", "resolve name",
+    /// "serversend text", "serverclose", "udp addr port", "udpsend text", "resolve name",
     /// "mail server port from to attachment"); string output 1 reports each result and socket
     /// event as "&lt;socket&gt; &lt;what&gt; &lt;value&gt;".
     /// </summary>
@@ -78,6 +78,7 @@ namespace SplusManager.Tests
                     case "clientclose": LOG.UpdateValue("client close " + CLIENT.Disconnect()); break;
                     case "listen": LOG.UpdateValue("server rc " + SERVER.StartListening(address, port)); break;
                     case "serversend": LOG.UpdateValue("server send " + SERVER.Send(text)); break;
+                    case "serverclose": LOG.UpdateValue("server close " + SERVER.StopListening()); break;
                     case "udp": LOG.UpdateValue("udp rc " + UDP.Enable(address, port)); break;
                     case "udpsend": LOG.UpdateValue("udp send " + UDP.Send(text)); break;
                     case "resolve":

@@ -93,6 +93,26 @@ namespace SplusManager.Tests
         }
 
         [Fact]
+        public void ClosedTcpServerStaysClosedWhenTheLinkComesBack()
+        {
+            int port = FreePort();
+            using (ProgramRun run = Start())
+            {
+                run.Send("9 s 1 listen 127.0.0.1 " + port);
+                run.WaitFor("OUT 9 s 1 server status 1");
+                run.Send("9 s 1 serverclose");
+                run.WaitFor("OUT 9 s 1 server status 5");
+                // A server on loopback counts as NO_ADAPTERS.
+                run.Send("link down NO_ADAPTERS");
+                run.WaitFor("OUT 9 s 1 server status 9");
+                run.Send("link up NO_ADAPTERS");
+                run.WaitFor("OUT 9 s 1 server status 0");
+                Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", port));
+                Assert.Equal(0, run.Stop());
+            }
+        }
+
+        [Fact]
         public void UdpSocketExchangesDatagrams()
         {
             int port = FreePort();
@@ -107,6 +127,26 @@ namespace SplusManager.Tests
                 run.Send("9 s 1 udpsend pong");
                 run.WaitFor("OUT 9 s 1 udp rx pong");
                 // The socket is still enabled when the program stops.
+                Assert.Equal(0, run.Stop());
+            }
+        }
+
+        [Fact]
+        public void UdpSocketKeepsReceivingAfterADatagramLongerThan4096Bytes()
+        {
+            int port = FreePort();
+            using (ProgramRun run = Start())
+            using (UdpClient peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                run.Send("9 s 1 udp 127.0.0.1 " + port);
+                run.WaitFor("OUT 9 s 1 udp status 2");
+                byte[] datagram = Encoding.ASCII.GetBytes(new string('a', 4990) + "0123456789");
+                peer.Send(datagram, datagram.Length, new IPEndPoint(IPAddress.Loopback, port));
+                // The 1024-byte receive buffer keeps the end of the datagram.
+                run.WaitFor("OUT 9 s 1 udp rx aaa");
+                Assert.Contains(run.Lines, l => l.StartsWith("OUT 9 s 1 udp rx aaa") && l.EndsWith("a0123456789"));
+                peer.Send(Encoding.ASCII.GetBytes("ping"), 4, new IPEndPoint(IPAddress.Loopback, port));
+                run.WaitFor("OUT 9 s 1 udp rx ping");
                 Assert.Equal(0, run.Stop());
             }
         }

@@ -772,9 +772,8 @@ namespace Crestron.Logos.SplusObjects
             m_pPortSpecificSocketList = new List<DirectSocketUDPServer>();
             m_bThreadRunning = false;
             m_pUDPServerReceiveThread = null;
-			// Datagrams longer than 4096 bytes make ReceiveFrom throw, which ends the receive
-			// loop.
-			m_pUDPBuffer = new byte [4096];
+			// Holds the largest UDP datagram, so ReceiveFrom never throws or cuts one short.
+			m_pUDPBuffer = new byte [65536];
             isIPv6 = isIPv6Supported;
         }
         
@@ -809,7 +808,10 @@ namespace Crestron.Logos.SplusObjects
                     }
                 }
 
-                foreach (DirectSocketUDPServer udpServer in m_pPortSpecificSocketList)
+                DirectSocketUDPServer[] udpServers;
+                lock (m_pPortSpecificSocketList)
+                    udpServers = m_pPortSpecificSocketList.ToArray();
+                foreach (DirectSocketUDPServer udpServer in udpServers)
                 {
                     if (InitialParametersClass.IsShowExtraEnabled)
                     {
@@ -944,7 +946,8 @@ namespace Crestron.Logos.SplusObjects
             Socket retSock = null;
             try
             {
-                m_pPortSpecificSocketList.Add(pUDPServer);
+                lock (m_pPortSpecificSocketList)
+                    m_pPortSpecificSocketList.Add(pUDPServer);
                 if (m_pPortSpecificSocketList.Count == 1)       // First Socket Server of this Port
                 {
                     m_bThreadRunning = true;
@@ -966,7 +969,7 @@ namespace Crestron.Logos.SplusObjects
 
                     if (pUDPServer.IsMulticastSocket == true)
                     {
-                        SocketOptionLevel sol = isIPv6 ? SocketOptionLevel.IPv6 : SocketOptionLevel.IP;
+                        SocketOptionLevel sol = (isIPv6 && InitialParametersClass.IsIPv6Enabled) ? SocketOptionLevel.IPv6 : SocketOptionLevel.IP;
                         m_pUdpSocket.SetSocketOption(sol, SocketOptionName.MulticastTimeToLive, InitialParametersClass.m_iMulticastTimeToLive);
                         // Loopback is disabled so this host's own multicast sends are not received
                         // back.
@@ -976,7 +979,7 @@ namespace Crestron.Logos.SplusObjects
 
                         try
                         {
-                            if (isIPv6) {
+                            if (isIPv6 && InitialParametersClass.IsIPv6Enabled) {
                                 int adapterIndex;
                                 bool adapterSuccess = GetOSAdapterIndex(EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INTERNALPORT, out adapterIndex);
                                 m_pUdpSocket.SetSocketOption(SocketOptionLevel.IPv6, SocketOptionName.AddMembership, new IPv6MulticastOption(ipAddress, (long)(adapterSuccess ? adapterIndex : 0)));
@@ -1070,7 +1073,10 @@ namespace Crestron.Logos.SplusObjects
                     this.GetHashCode(), pUDPServer.GetHashCode(), pUDPServer.PortNumber, this.m_pPortSpecificSocketList.Count));
             }
             // Returns false for a server that was never added. Nothing is closed in that case.
-            if (!m_pPortSpecificSocketList.Remove(pUDPServer))
+            bool removed;
+            lock (m_pPortSpecificSocketList)
+                removed = m_pPortSpecificSocketList.Remove(pUDPServer);
+            if (!removed)
             {
                 return false;
             }

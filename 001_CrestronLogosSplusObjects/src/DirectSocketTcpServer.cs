@@ -519,6 +519,7 @@ namespace Crestron.Logos.SplusObjects
 				pSocketServer.AsyTcpServerStop();
 
 				m_pConnectedClientSocket = null;
+				m_bConnectEnable = false;
 
 				// The mapping is removed only if this server opened it, and the flag is cleared
 				// even when removal fails.
