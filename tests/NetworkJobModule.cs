@@ -9,8 +9,8 @@ namespace SplusManager.Tests
     /// A module with a TCP client, a TCP server and a UDP socket. String input 1 takes one command
     /// a change ("client addr port", "clientsend text", "clientclose", "listen addr port",
     /// "serversend text", "serverclose", "udp addr port", "udpsend text", "resolve name",
-    /// "mail server port from to attachment"); string output 1 reports each result and socket
-    /// event as "&lt;socket&gt; &lt;what&gt; &lt;value&gt;".
+    /// "mail server port from to attachment", "hold" and "release" of the client's received data);
+    /// string output 1 reports each result and socket event as "&lt;socket&gt; &lt;what&gt; &lt;value&gt;".
     /// </summary>
     public class NetworkJobModule : SplusObject
     {
@@ -20,6 +20,7 @@ namespace SplusManager.Tests
         private SplusTcpClient CLIENT;
         private SplusTcpServer SERVER;
         private SplusUdpSocket UDP;
+        private bool hold;
 
         public NetworkJobModule(string InstanceName, string ReferenceID, CrestronStringEncoding nEncodingType) : base(InstanceName, ReferenceID, nEncodingType) { }
 
@@ -39,7 +40,7 @@ namespace SplusManager.Tests
                 socket.Item2.OnSocketConnect.Add(Handler(socket.Item1, e => "connect"));
                 socket.Item2.OnSocketDisconnect.Add(Handler(socket.Item1, e => "disconnect"));
                 socket.Item2.OnSocketStatus.Add(Handler(socket.Item1, e => "status " + e.SocketStatus));
-                socket.Item2.OnSocketReceive.Add(Handler(socket.Item1, e => { string text = "rx " + e.SocketRxBuf.ToString(); e.SocketRxBuf.ClearBuffer(); return text; }));
+                socket.Item2.OnSocketReceive.Add(Handler(socket.Item1, e => { string text = "rx " + e.SocketRxBuf.ToString(); if (!hold) e.SocketRxBuf.ClearBuffer(); return text; }));
             }
             CMD.OnSerialChange.Add(new InputChangeHandlerWrapper(CMD_OnChange_0, false));
         }
@@ -81,6 +82,8 @@ namespace SplusManager.Tests
                     case "serverclose": LOG.UpdateValue("server close " + SERVER.StopListening()); break;
                     case "udp": LOG.UpdateValue("udp rc " + UDP.Enable(address, port)); break;
                     case "udpsend": LOG.UpdateValue("udp send " + UDP.Send(text)); break;
+                    case "hold": hold = true; LOG.UpdateValue("client hold"); break;
+                    case "release": hold = false; CLIENT.SocketRxBuf.ClearBuffer(); break;
                     case "resolve":
                         StringBuilder resolved = new StringBuilder();
                         LOG.UpdateValue("resolve " + RESOLVER.ResolveHostName(w[1], ref resolved) + " " + resolved);

@@ -62,6 +62,15 @@ namespace SplusManager.Tests
                     run.WaitFor("OUT 9 s 1 client connect");
                     Write(peer, "hello module");
                     run.WaitFor("OUT 9 s 1 client rx hello module");
+                    // Past 80 percent of the 1024-byte buffer, data waits until the module empties it.
+                    run.Send("9 s 1 hold");
+                    run.WaitFor("OUT 9 s 1 client hold");
+                    Write(peer, new string('x', 900));
+                    run.WaitFor("OUT 9 s 1 client rx xxx");
+                    Write(peer, "tail");
+                    run.WaitFor("Direct Socket Buffer Full");
+                    run.Send("9 s 1 release");
+                    run.WaitFor("OUT 9 s 1 client rx tail");
                     run.Send("9 s 1 clientsend hello test");
                     Assert.Equal("hello test", Read(peer));
                 }
