@@ -71,8 +71,12 @@ namespace SplusManager.Tests
                 run.WaitFor("gathered 0 [] rearm 0");
                 // No timeout is reported after a match that is not rearmed, nor for a gather that
                 // was replaced or removed.
-                run.Send("9 d 5 0", "9 d 5 1", @"9 s 2 last\r");
+                run.Send("9 d 5 0", "9 d 5 1");
+                run.WaitFor("gather async 1");
+                run.Send(@"9 s 2 last\r");
                 run.WaitFor(@"gathered 1 [last\r] rearm 0");
+                System.Threading.Thread.Sleep(1500);
+                Assert.Single(run.Lines, line => line.Contains("gathered 0"));
                 foreach (string push in new[] { "9 d 5 0", "9 d 5 1", "9 d 5 0", "9 d 5 1", "9 d 6 1" })
                 {
                     System.Threading.Thread.Sleep(200);
