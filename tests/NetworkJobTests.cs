@@ -110,7 +110,7 @@ namespace SplusManager.Tests
                 run.Send("9 s 1 listen 127.0.0.1 " + port);
                 run.WaitFor("OUT 9 s 1 server status 1");
                 run.Send("9 s 1 serverclose");
-                run.WaitFor("OUT 9 s 1 server status 5");
+                run.WaitFor("OUT 9 s 1 server close 0");
                 // A server on loopback counts as NO_ADAPTERS.
                 run.Send("link down NO_ADAPTERS");
                 run.WaitFor("OUT 9 s 1 server status 9");

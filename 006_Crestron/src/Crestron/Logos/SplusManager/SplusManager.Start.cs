@@ -113,8 +113,10 @@ namespace Crestron.Logos.SplusManager
 
             m_bManagerRunning = true;
             OpenNvramDriver();
-            LoadModules();
+            // Link changes are taken from here on, so one that comes once a module has started is
+            // not lost while later modules load.
             EthernetCommandUtilityNativeInterface.LinkStatusChange += HandleSocketChangeEx;
+            LoadModules();
 
             // Messages that came in while the modules loaded were left on the queue; take them now.
             InitializationCompleted = true;
