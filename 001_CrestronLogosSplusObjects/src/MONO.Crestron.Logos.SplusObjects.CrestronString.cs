@@ -366,7 +366,6 @@ namespace Crestron.Logos.SplusObjects
                     // As in the string overload, only the leading part of the new text that fits
                     // is appended, so a builder that holds MaxCapacity as its own limit takes it.
                     this.Value.Append(newString.ToString(), 0, this.MaxCapacity - this.Value.Length);
-                    this.Value.Length = this.MaxCapacity;
                 }
                 else
                 {
