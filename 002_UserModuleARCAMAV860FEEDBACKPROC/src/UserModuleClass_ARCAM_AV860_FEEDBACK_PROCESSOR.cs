@@ -71,10 +71,9 @@ namespace UserModule_ARCAM_AV860_FEEDBACK_PROCESSOR
 			__context__.SourceCodeLine = 67;
 			// Last index to copy is END + 5, e.g. END = 10 copies positions 6 through 15. The sum
 			// is cast to ushort, so an END near 65535 wraps to a small bound.
-			ushort __FN_FOREND_VAL__1 = (ushort)((ushort)( END + 5 )); 
-			ushort __FN_VAREND_VAL__1 = (ushort)__FN_FOREND_VAL__1;
+			ushort __FN_FOREND_VAL__1 = (ushort)( END + 5 ); 
 			ushort __FN_FORSTEP_VAL__1 = (ushort)1;
-			for ( I  = (ushort) 6; (__FN_FORSTEP_VAL__1 > 0)  ? ( (I  >= 6) && (I  <= __FN_VAREND_VAL__1) ) : ( (I  <= 6) && (I  >= __FN_VAREND_VAL__1) ) ; I  += (ushort)__FN_FORSTEP_VAL__1) 
+			for ( I  = (ushort) 6; (__FN_FORSTEP_VAL__1 > 0)  ? ( (I  >= 6) && (I  <= __FN_FOREND_VAL__1) ) : ( (I  <= 6) && (I  >= __FN_FOREND_VAL__1) ) ; I  += (ushort)__FN_FORSTEP_VAL__1) 
 				{
 				__context__.SourceCodeLine = 68;
 				// Rebuilds TEMP one byte at a time from an empty 128-character string, so text
