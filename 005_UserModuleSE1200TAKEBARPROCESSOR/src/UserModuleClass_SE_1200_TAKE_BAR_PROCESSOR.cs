@@ -33,20 +33,20 @@ namespace UserModule_SE_1200_TAKE_BAR_PROCESSOR
                 
                 
                 __context__.SourceCodeLine = 180;
-                ushort __STRUCTVAR0__;
+                ushort SCALED;
                 // Scales 0–65535 to hundredths of a percent, 0–10000. The ushort is promoted to
                 // int before multiplying, so the largest product, 65535 * 10000 = 655,350,000,
                 // fits without overflow. Division truncates: an input of 12345 gives 123,450,000 /
                 // 65535 = 1883, i.e. 18.83%.
-                __STRUCTVAR0__ = (ushort) ( (TAKEBARIN  .UshortValue * 10000) / 65535 ) ; 
+                SCALED = (ushort) ( (TAKEBARIN  .UshortValue * 10000) / 65535 ) ; 
                 __context__.SourceCodeLine = 182;
                 // Whole percent, 0–100. Full scale 10000 gives 100, and the fraction output is
                 // then 0.
-                TAKEBAROUT_WHOLE  .Value = (ushort) ( (__STRUCTVAR0__ / 100) ) ; 
+                TAKEBAROUT_WHOLE  .Value = (ushort) ( (SCALED / 100) ) ; 
                 __context__.SourceCodeLine = 183;
                 // Hundredths part, always 0–99. For 1883 this is 83. Both outputs come from the
                 // same scaled value, so they match one input sample.
-                TAKEBAROUT_FRACTION  .Value = (ushort) ( Mod( __STRUCTVAR0__ , 100 ) ) ; 
+                TAKEBAROUT_FRACTION  .Value = (ushort) ( Mod( SCALED , 100 ) ) ; 
                 
                 
             }
