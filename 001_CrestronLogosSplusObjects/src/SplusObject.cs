@@ -2570,7 +2570,7 @@ namespace Crestron.Logos.SplusObjects
                 {
                     // Code page 28591 maps each byte to the char of the same value, so bytes 0–255
                     // read back unchanged into the string.
-                    buffer.UpdateValue(ASCIIEncoding.GetEncoding(28591).GetString(localBuffer, 0, returnValue));
+                    buffer.UpdateValue(ASCIIEncoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE).GetString(localBuffer, 0, returnValue));
                 }
                 else
                 {
@@ -2701,7 +2701,7 @@ namespace Crestron.Logos.SplusObjects
             {
                 // The same one-byte-per-char encoding as FileRead is used, so text written here
                 // reads back byte for byte.
-                returnValue = FileWriteBytes(handle, ASCIIEncoding.GetEncoding(28591).GetBytes(buffer.Value.ToString()), 0, length);
+                returnValue = FileWriteBytes(handle, ASCIIEncoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE).GetBytes(buffer.Value.ToString()), 0, length);
                 if (returnValue < 0)
                 {
                     return returnValue;
@@ -3330,7 +3330,7 @@ namespace Crestron.Logos.SplusObjects
                 {
                     if (encoding == (UInt32)CrestronStringEncoding.eEncodingASCII)
                     {
-                        s.UpdateValue(ASCIIEncoding.GetEncoding(28591).GetString(localBuffer, 0, (int)returnValue));
+                        s.UpdateValue(ASCIIEncoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE).GetString(localBuffer, 0, (int)returnValue));
                     }
                     else
                     {
@@ -3819,7 +3819,7 @@ namespace Crestron.Logos.SplusObjects
                                 }
                                 else
                                 {
-                                    strValue = System.Text.Encoding.GetEncoding(28591).GetString(localBuffer, srcOffset + 8, lenOfSerializedString); //typically 1 byte per char
+                                    strValue = System.Text.Encoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE).GetString(localBuffer, srcOffset + 8, lenOfSerializedString); //typically 1 byte per char
                                 }
                                 crestStr.UpdateValue((CrestronString)strValue, (CrestronStringEncoding)encoding);
                                 return;
@@ -4234,7 +4234,7 @@ namespace Crestron.Logos.SplusObjects
                             if (crestStr.StringEncoding == CrestronStringEncoding.eEncodingASCII)
                             {
                                 byte[] typeInfo = System.BitConverter.GetBytes((UInt32)crestStr.StringEncoding);
-                                byte[] localBuffer = System.Text.Encoding.GetEncoding(28591).GetBytes(crestStr.Value.ToString()); //typically 1 byte per char
+                                byte[] localBuffer = System.Text.Encoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE).GetBytes(crestStr.Value.ToString()); //typically 1 byte per char
                                 byte[] lenBuffer = System.BitConverter.GetBytes(localBuffer.Length);
                                 // Layout: a 4-byte encoding tag, a 4-byte body length in bytes,
                                 // then the body. For example, the ASCII "abc" takes 4 + 4 + 3 = 11
