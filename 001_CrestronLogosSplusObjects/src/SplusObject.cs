@@ -2047,7 +2047,7 @@ namespace Crestron.Logos.SplusObjects
                 {
                     // For a binary file, the first user byte sits at offset 8 because of the
                     // header, so BOF is tested against 8 instead of 0.
-                    if (fileStream.Position == 8)
+                    if (fileStream.Position == FileDetails.FILE_BEGIN_LOC)
                     {
                         returnStatus = 1;
                     }
@@ -2430,7 +2430,7 @@ namespace Crestron.Logos.SplusObjects
                     {
                         needsCleanUp = true;
                     }
-                    else if(globalIdentifier != 0xC0FFEEA5)
+                    else if(globalIdentifier != FileDetails.FILE_MAGIC)
                     {
                         fileIsBinary = false;
                         openedFiles[handle].IsFileBinary = fileIsBinary;
@@ -2444,7 +2444,7 @@ namespace Crestron.Logos.SplusObjects
                         {
                             needsCleanUp = true;
                         }
-                        else if(tempHolder.FileFormatVersion > 1)//for any other future version and file format, don't read
+                        else if(tempHolder.FileFormatVersion > FileDetails.FILE_CURR_VER)//for any other future version and file format, don't read
                         {
                             returnValue = -4005;
                             needsCleanUp = true;
@@ -2459,14 +2459,14 @@ namespace Crestron.Logos.SplusObjects
                     // read, seek, BOF and length rule can assume user data starts at offset 8.
                     if (fileIsBinary)
                     {
-                        returnValue = WriteLongInteger(handle, 0xC0FFEEA5);
+                        returnValue = WriteLongInteger(handle, FileDetails.FILE_MAGIC);
                         if (returnValue < 0)
                         {
                             needsCleanUp = true;
                         }
                         else
                         {
-                            returnValue = WriteSignedLongInteger(handle, 1);
+                            returnValue = WriteSignedLongInteger(handle, FileDetails.FILE_CURR_VER);
                             if (returnValue < 0)
                             {
                                 needsCleanUp = true;
@@ -2612,7 +2612,7 @@ namespace Crestron.Logos.SplusObjects
                         // through unchanged.
                         if (openedFiles[handle].IsFileBinary)
                         {
-                            offset = offset + 8;
+                            offset = offset + FileDetails.FILE_BEGIN_LOC;
                         }
                         break;
                     case 1:
@@ -2631,17 +2631,17 @@ namespace Crestron.Logos.SplusObjects
                         // The position is never left inside the header. The value returned is
                         // header-relative: for example, an absolute position of 20 is reported as
                         // 12, and anything below 8 is reported as 0.
-                        if (fileStream.Position < 8)
+                        if (fileStream.Position < FileDetails.FILE_BEGIN_LOC)
                         {
-                            fileStream.Position = 8;
+                            fileStream.Position = FileDetails.FILE_BEGIN_LOC;
                         }
-                        if (returnValue < 8)
+                        if (returnValue < FileDetails.FILE_BEGIN_LOC)
                         {
                             returnValue = 0;//at the beginning of the file
                         }
                         else
                         {
-                            returnValue -= 8;//SIMPL excludes the first 8 bytes from the overall length of the file
+                            returnValue -= FileDetails.FILE_BEGIN_LOC;//SIMPL excludes the first 8 bytes from the overall length of the file
                         }
                     }
                 }
