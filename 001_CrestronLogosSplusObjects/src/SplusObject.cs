@@ -2348,14 +2348,14 @@ namespace Crestron.Logos.SplusObjects
             // Flags 1, 2 and 8 are the bits that allow writing or appending. With none of them
             // set, the open is read-only, so a missing file is reported as -3024 instead of being
             // created by OpenOrCreate.
-            if (((Flags & 11) == 0) && (File.Exists(fullName) == false))
+            if (((Flags & (FileAccessCodes._O_WRONLY | FileAccessCodes._O_RDWR | FileAccessCodes._O_APPEND)) == 0) && (File.Exists(fullName) == false))
             {
                 // the file is only to be read and does not exist
                 return -3024;
             }
 
             // begin massaging of flags to control open mode
-            if ((Flags & 1) > 0 || (Flags & 2) > 0)
+            if ((Flags & FileAccessCodes._O_WRONLY) > 0 || (Flags & FileAccessCodes._O_RDWR) > 0)
             {
                 accessValue = FileAccess.ReadWrite;
             }
@@ -2368,23 +2368,23 @@ namespace Crestron.Logos.SplusObjects
             // match in that order wins.
             if (accessValue != FileAccess.Read)
             {
-                if ((Flags & 1024) > 0)
+                if ((Flags & FileAccessCodes._O_EXCL) > 0)
                 {
                     fileModeValue = FileMode.CreateNew;
                 }
-                else if ((Flags & 8) > 0)
+                else if ((Flags & FileAccessCodes._O_APPEND) > 0)
                 {
                     if (File.Exists(fullName) == false)
                     {
                         fileAlreadyExists = false;
                     }
                 }
-                else if ((Flags & 256) > 0)
+                else if ((Flags & FileAccessCodes._O_CREAT) > 0)
                 {
                     fileAlreadyExists = false;
                     fileModeValue = FileMode.Create;
                 }
-                else if ((Flags & 512) > 0)
+                else if ((Flags & FileAccessCodes._O_TRUNC) > 0)
                 {
                     fileAlreadyExists = false;
                     fileModeValue = FileMode.Truncate;
@@ -2393,7 +2393,7 @@ namespace Crestron.Logos.SplusObjects
 
             // Flag 16384 marks a text file. It clears fileAlreadyExists so that no header is read
             // or written, and the stream starts at whatever position the open mode gives.
-            if ((Flags & 16384) > 0)
+            if ((Flags & FileAccessCodes._O_TEXT) > 0)
             {
                 fileIsBinary = false;
                 fileAlreadyExists = false;
@@ -2409,7 +2409,7 @@ namespace Crestron.Logos.SplusObjects
                 Boolean fileIsWriteOnly = false;
 
                 // A new file opened for writing is created without the binary header, in the plain ascii format.
-                if ((!fileAlreadyExists) && ((Flags & 1) > 0))
+                if ((!fileAlreadyExists) && ((Flags & FileAccessCodes._O_WRONLY) > 0))
                 {
                     fileIsWriteOnly = true;
                 }
@@ -2477,7 +2477,7 @@ namespace Crestron.Logos.SplusObjects
                 
                 // Appending seeks to the end only after the header step, because reading or
                 // writing the header moves the position.
-                if (!needsCleanUp && (Flags & 8) > 0)
+                if (!needsCleanUp && (Flags & FileAccessCodes._O_APPEND) > 0)
                 {
                     // Position in file should be positioned properly when file is first opened, but just in case...
                     fileStream.Seek(0, SeekOrigin.End);
