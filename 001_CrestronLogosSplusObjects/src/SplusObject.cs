@@ -1256,7 +1256,7 @@ namespace Crestron.Logos.SplusObjects
                 if (!m_WaitList.ContainsKey(waitName))
                 {
                     TimerCallback callbackDelegate = new TimerCallback(WaitFunction.Invoke);
-                    Wait newWait = new Wait(this, waitName, (int)WaitTime, callbackDelegate);
+                    Wait newWait = new Wait(this, waitName, WaitTime, callbackDelegate);
                     m_WaitList.Add(waitName, newWait);
                 }
             }
@@ -4059,7 +4059,7 @@ namespace Crestron.Logos.SplusObjects
             {
                 return null;
             }
-            Buffer.BlockCopy(System.BitConverter.GetBytes((UInt32)arrayLen), 0, byteArr, offset, sizeof(int));
+            Buffer.BlockCopy(System.BitConverter.GetBytes(arrayLen), 0, byteArr, offset, sizeof(int));
             Buffer.BlockCopy(arr, 0, byteArr, offset + sizeof(Int32), actualByteLength);
 
             return byteArr;
@@ -4461,7 +4461,7 @@ namespace Crestron.Logos.SplusObjects
             {
                 int lenOfArray = 0;
                 byte[] localBuffer = null;
-                (structure as SplusStructureBase).PopulateCustomAttributeList(false);
+                structure.PopulateCustomAttributeList(false);
                 int retBytesSize = 0;
                 // The structure serializes with its own length prefix, and ReadStructure depends
                 // on that prefix being the first 4 bytes.
@@ -4842,7 +4842,7 @@ namespace Crestron.Logos.SplusObjects
                     ramp.rampBaseTime = aoutput.m_rampInfo.rampBaseTime;
                 }
 
-                return (short)(aoutput.m_rampInfo.status);
+                return aoutput.m_rampInfo.status;
             }
         }
 
