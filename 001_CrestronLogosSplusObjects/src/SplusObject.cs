@@ -1070,9 +1070,9 @@ namespace Crestron.Logos.SplusObjects
                 return;
             }
 
-            SignalEventArgs TestSig = new SignalEventArgs(0, (CrestronString)packet , this);
-            TestSig.m_eSignalType = SignalType_e.e_SIGNAL_TYPE_CRESNET_PACKET;
-            SetOutputValue(TestSig);
+            SignalEventArgs packetSignal = new SignalEventArgs(0, (CrestronString)packet , this);
+            packetSignal.m_eSignalType = SignalType_e.e_SIGNAL_TYPE_CRESNET_PACKET;
+            SetOutputValue(packetSignal);
         }
         #endregion
 
@@ -1946,15 +1946,15 @@ namespace Crestron.Logos.SplusObjects
 
         public UInt16 CheckForNVRAMDisk()
         {
-            string backslash = Path.DirectorySeparatorChar.ToString();
+            string rootDirectory = Path.DirectorySeparatorChar.ToString();
             if (InitialParametersClass.IsPlatformPc())
             {
                 // On server platforms the nvram folder is under the application root, not the
                 // file-system root.
-                backslash = Crestron.SimplSharp.CrestronIO.Directory.GetApplicationRootDirectory() + Path.DirectorySeparatorChar;
+                rootDirectory = Crestron.SimplSharp.CrestronIO.Directory.GetApplicationRootDirectory() + Path.DirectorySeparatorChar;
                 
             }
-            if (Directory.Exists(backslash + "nvram"))
+            if (Directory.Exists(rootDirectory + "nvram"))
             {
                 return 1;
             }
