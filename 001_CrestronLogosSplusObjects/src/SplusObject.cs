@@ -1070,9 +1070,9 @@ namespace Crestron.Logos.SplusObjects
                 return;
             }
 
-            SignalEventArgs TestSig = new SignalEventArgs(0, (CrestronString)packet , this);
-            TestSig.m_eSignalType = SignalType_e.e_SIGNAL_TYPE_CRESNET_PACKET;
-            SetOutputValue(TestSig);
+            SignalEventArgs packetSignal = new SignalEventArgs(0, (CrestronString)packet , this);
+            packetSignal.m_eSignalType = SignalType_e.e_SIGNAL_TYPE_CRESNET_PACKET;
+            SetOutputValue(packetSignal);
         }
         #endregion
 
@@ -1256,7 +1256,7 @@ namespace Crestron.Logos.SplusObjects
                 if (!m_WaitList.ContainsKey(waitName))
                 {
                     TimerCallback callbackDelegate = new TimerCallback(WaitFunction.Invoke);
-                    Wait newWait = new Wait(this, waitName, (int)WaitTime, callbackDelegate);
+                    Wait newWait = new Wait(this, waitName, WaitTime, callbackDelegate);
                     m_WaitList.Add(waitName, newWait);
                 }
             }
@@ -1946,15 +1946,15 @@ namespace Crestron.Logos.SplusObjects
 
         public UInt16 CheckForNVRAMDisk()
         {
-            string backslash = Path.DirectorySeparatorChar.ToString();
+            string rootDirectory = Path.DirectorySeparatorChar.ToString();
             if (InitialParametersClass.IsPlatformPc())
             {
                 // On server platforms the nvram folder is under the application root, not the
                 // file-system root.
-                backslash = Crestron.SimplSharp.CrestronIO.Directory.GetApplicationRootDirectory() + Path.DirectorySeparatorChar;
+                rootDirectory = Crestron.SimplSharp.CrestronIO.Directory.GetApplicationRootDirectory() + Path.DirectorySeparatorChar;
                 
             }
-            if (Directory.Exists(backslash + "nvram"))
+            if (Directory.Exists(rootDirectory + "nvram"))
             {
                 return 1;
             }
@@ -2047,7 +2047,7 @@ namespace Crestron.Logos.SplusObjects
                 {
                     // For a binary file, the first user byte sits at offset 8 because of the
                     // header, so BOF is tested against 8 instead of 0.
-                    if (fileStream.Position == 8)
+                    if (fileStream.Position == FileDetails.FILE_BEGIN_LOC)
                     {
                         returnStatus = 1;
                     }
@@ -2348,14 +2348,14 @@ namespace Crestron.Logos.SplusObjects
             // Flags 1, 2 and 8 are the bits that allow writing or appending. With none of them
             // set, the open is read-only, so a missing file is reported as -3024 instead of being
             // created by OpenOrCreate.
-            if (((Flags & 11) == 0) && (File.Exists(fullName) == false))
+            if (((Flags & (FileAccessCodes._O_WRONLY | FileAccessCodes._O_RDWR | FileAccessCodes._O_APPEND)) == 0) && (File.Exists(fullName) == false))
             {
                 // the file is only to be read and does not exist
                 return -3024;
             }
 
             // begin massaging of flags to control open mode
-            if ((Flags & 1) > 0 || (Flags & 2) > 0)
+            if ((Flags & FileAccessCodes._O_WRONLY) > 0 || (Flags & FileAccessCodes._O_RDWR) > 0)
             {
                 accessValue = FileAccess.ReadWrite;
             }
@@ -2368,23 +2368,23 @@ namespace Crestron.Logos.SplusObjects
             // match in that order wins.
             if (accessValue != FileAccess.Read)
             {
-                if ((Flags & 1024) > 0)
+                if ((Flags & FileAccessCodes._O_EXCL) > 0)
                 {
                     fileModeValue = FileMode.CreateNew;
                 }
-                else if ((Flags & 8) > 0)
+                else if ((Flags & FileAccessCodes._O_APPEND) > 0)
                 {
                     if (File.Exists(fullName) == false)
                     {
                         fileAlreadyExists = false;
                     }
                 }
-                else if ((Flags & 256) > 0)
+                else if ((Flags & FileAccessCodes._O_CREAT) > 0)
                 {
                     fileAlreadyExists = false;
                     fileModeValue = FileMode.Create;
                 }
-                else if ((Flags & 512) > 0)
+                else if ((Flags & FileAccessCodes._O_TRUNC) > 0)
                 {
                     fileAlreadyExists = false;
                     fileModeValue = FileMode.Truncate;
@@ -2393,7 +2393,7 @@ namespace Crestron.Logos.SplusObjects
 
             // Flag 16384 marks a text file. It clears fileAlreadyExists so that no header is read
             // or written, and the stream starts at whatever position the open mode gives.
-            if ((Flags & 16384) > 0)
+            if ((Flags & FileAccessCodes._O_TEXT) > 0)
             {
                 fileIsBinary = false;
                 fileAlreadyExists = false;
@@ -2409,7 +2409,7 @@ namespace Crestron.Logos.SplusObjects
                 Boolean fileIsWriteOnly = false;
 
                 // A new file opened for writing is created without the binary header, in the plain ascii format.
-                if ((!fileAlreadyExists) && ((Flags & 1) > 0))
+                if ((!fileAlreadyExists) && ((Flags & FileAccessCodes._O_WRONLY) > 0))
                 {
                     fileIsWriteOnly = true;
                 }
@@ -2430,7 +2430,7 @@ namespace Crestron.Logos.SplusObjects
                     {
                         needsCleanUp = true;
                     }
-                    else if(globalIdentifier != 0xC0FFEEA5)
+                    else if(globalIdentifier != FileDetails.FILE_MAGIC)
                     {
                         fileIsBinary = false;
                         openedFiles[handle].IsFileBinary = fileIsBinary;
@@ -2444,7 +2444,7 @@ namespace Crestron.Logos.SplusObjects
                         {
                             needsCleanUp = true;
                         }
-                        else if(tempHolder.FileFormatVersion > 1)//for any other future version and file format, don't read
+                        else if(tempHolder.FileFormatVersion > FileDetails.FILE_CURR_VER)//for any other future version and file format, don't read
                         {
                             returnValue = -4005;
                             needsCleanUp = true;
@@ -2459,14 +2459,14 @@ namespace Crestron.Logos.SplusObjects
                     // read, seek, BOF and length rule can assume user data starts at offset 8.
                     if (fileIsBinary)
                     {
-                        returnValue = WriteLongInteger(handle, 0xC0FFEEA5);
+                        returnValue = WriteLongInteger(handle, FileDetails.FILE_MAGIC);
                         if (returnValue < 0)
                         {
                             needsCleanUp = true;
                         }
                         else
                         {
-                            returnValue = WriteSignedLongInteger(handle, 1);
+                            returnValue = WriteSignedLongInteger(handle, FileDetails.FILE_CURR_VER);
                             if (returnValue < 0)
                             {
                                 needsCleanUp = true;
@@ -2477,7 +2477,7 @@ namespace Crestron.Logos.SplusObjects
                 
                 // Appending seeks to the end only after the header step, because reading or
                 // writing the header moves the position.
-                if (!needsCleanUp && (Flags & 8) > 0)
+                if (!needsCleanUp && (Flags & FileAccessCodes._O_APPEND) > 0)
                 {
                     // Position in file should be positioned properly when file is first opened, but just in case...
                     fileStream.Seek(0, SeekOrigin.End);
@@ -2570,7 +2570,7 @@ namespace Crestron.Logos.SplusObjects
                 {
                     // Code page 28591 maps each byte to the char of the same value, so bytes 0–255
                     // read back unchanged into the string.
-                    buffer.UpdateValue(ASCIIEncoding.GetEncoding(28591).GetString(localBuffer, 0, returnValue));
+                    buffer.UpdateValue(ASCIIEncoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE).GetString(localBuffer, 0, returnValue));
                 }
                 else
                 {
@@ -2612,7 +2612,7 @@ namespace Crestron.Logos.SplusObjects
                         // through unchanged.
                         if (openedFiles[handle].IsFileBinary)
                         {
-                            offset = offset + 8;
+                            offset = offset + FileDetails.FILE_BEGIN_LOC;
                         }
                         break;
                     case 1:
@@ -2631,17 +2631,17 @@ namespace Crestron.Logos.SplusObjects
                         // The position is never left inside the header. The value returned is
                         // header-relative: for example, an absolute position of 20 is reported as
                         // 12, and anything below 8 is reported as 0.
-                        if (fileStream.Position < 8)
+                        if (fileStream.Position < FileDetails.FILE_BEGIN_LOC)
                         {
-                            fileStream.Position = 8;
+                            fileStream.Position = FileDetails.FILE_BEGIN_LOC;
                         }
-                        if (returnValue < 8)
+                        if (returnValue < FileDetails.FILE_BEGIN_LOC)
                         {
                             returnValue = 0;//at the beginning of the file
                         }
                         else
                         {
-                            returnValue -= 8;//SIMPL excludes the first 8 bytes from the overall length of the file
+                            returnValue -= FileDetails.FILE_BEGIN_LOC;//SIMPL excludes the first 8 bytes from the overall length of the file
                         }
                     }
                 }
@@ -2701,7 +2701,7 @@ namespace Crestron.Logos.SplusObjects
             {
                 // The same one-byte-per-char encoding as FileRead is used, so text written here
                 // reads back byte for byte.
-                returnValue = FileWriteBytes(handle, ASCIIEncoding.GetEncoding(28591).GetBytes(buffer.Value.ToString()), 0, length);
+                returnValue = FileWriteBytes(handle, ASCIIEncoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE).GetBytes(buffer.Value.ToString()), 0, length);
                 if (returnValue < 0)
                 {
                     return returnValue;
@@ -3330,7 +3330,7 @@ namespace Crestron.Logos.SplusObjects
                 {
                     if (encoding == (UInt32)CrestronStringEncoding.eEncodingASCII)
                     {
-                        s.UpdateValue(ASCIIEncoding.GetEncoding(28591).GetString(localBuffer, 0, (int)returnValue));
+                        s.UpdateValue(ASCIIEncoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE).GetString(localBuffer, 0, (int)returnValue));
                     }
                     else
                     {
@@ -3819,7 +3819,7 @@ namespace Crestron.Logos.SplusObjects
                                 }
                                 else
                                 {
-                                    strValue = System.Text.Encoding.GetEncoding(28591).GetString(localBuffer, srcOffset + 8, lenOfSerializedString); //typically 1 byte per char
+                                    strValue = System.Text.Encoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE).GetString(localBuffer, srcOffset + 8, lenOfSerializedString); //typically 1 byte per char
                                 }
                                 crestStr.UpdateValue((CrestronString)strValue, (CrestronStringEncoding)encoding);
                                 return;
@@ -4059,7 +4059,7 @@ namespace Crestron.Logos.SplusObjects
             {
                 return null;
             }
-            Buffer.BlockCopy(System.BitConverter.GetBytes((UInt32)arrayLen), 0, byteArr, offset, sizeof(int));
+            Buffer.BlockCopy(System.BitConverter.GetBytes(arrayLen), 0, byteArr, offset, sizeof(int));
             Buffer.BlockCopy(arr, 0, byteArr, offset + sizeof(Int32), actualByteLength);
 
             return byteArr;
@@ -4234,7 +4234,7 @@ namespace Crestron.Logos.SplusObjects
                             if (crestStr.StringEncoding == CrestronStringEncoding.eEncodingASCII)
                             {
                                 byte[] typeInfo = System.BitConverter.GetBytes((UInt32)crestStr.StringEncoding);
-                                byte[] localBuffer = System.Text.Encoding.GetEncoding(28591).GetBytes(crestStr.Value.ToString()); //typically 1 byte per char
+                                byte[] localBuffer = System.Text.Encoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE).GetBytes(crestStr.Value.ToString()); //typically 1 byte per char
                                 byte[] lenBuffer = System.BitConverter.GetBytes(localBuffer.Length);
                                 // Layout: a 4-byte encoding tag, a 4-byte body length in bytes,
                                 // then the body. For example, the ASCII "abc" takes 4 + 4 + 3 = 11
@@ -4461,7 +4461,7 @@ namespace Crestron.Logos.SplusObjects
             {
                 int lenOfArray = 0;
                 byte[] localBuffer = null;
-                (structure as SplusStructureBase).PopulateCustomAttributeList(false);
+                structure.PopulateCustomAttributeList(false);
                 int retBytesSize = 0;
                 // The structure serializes with its own length prefix, and ReadStructure depends
                 // on that prefix being the first 4 bytes.
@@ -4842,7 +4842,7 @@ namespace Crestron.Logos.SplusObjects
                     ramp.rampBaseTime = aoutput.m_rampInfo.rampBaseTime;
                 }
 
-                return (short)(aoutput.m_rampInfo.status);
+                return aoutput.m_rampInfo.status;
             }
         }
 
