@@ -237,7 +237,7 @@ namespace Crestron.Logos.SplusObjects
         public static byte[] GetBytes(this CrestronString CRString)
         {
             if (CRString.StringEncoding == CrestronStringEncoding.eEncodingASCII)
-                return Encoding.GetEncoding(28591).GetBytes(CRString.Value.ToString());
+                return Encoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE).GetBytes(CRString.Value.ToString());
             else
                 return Encoding.Unicode.GetBytes(CRString.Value.ToString());
         }
@@ -250,7 +250,7 @@ namespace Crestron.Logos.SplusObjects
                 byte[] byteVal = Encoding.Unicode.GetBytes(CRString.ToString());
 
                 //Now cast everything back to ASCII.
-                CRString.UpdateValue(Encoding.GetEncoding(28591).GetString(byteVal, 0, byteVal.Length));
+                CRString.UpdateValue(Encoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE).GetString(byteVal, 0, byteVal.Length));
             }
             // The encoding flag is set even when no conversion took place, and the same object is
             // returned, not a copy.
@@ -263,7 +263,7 @@ namespace Crestron.Logos.SplusObjects
             if (CRString.StringEncoding != CrestronStringEncoding.eEncodingUTF16)
             {
                 //Convert the StringBuilder to an ASCII byte array, to be safe.
-                byte[] byteVal = Encoding.GetEncoding(28591).GetBytes(CRString.ToString());
+                byte[] byteVal = Encoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE).GetBytes(CRString.ToString());
 
                 //Now cast everything back to UTF16.
                 CRString.UpdateValue(Encoding.Unicode.GetString(byteVal, 0, byteVal.Length));
