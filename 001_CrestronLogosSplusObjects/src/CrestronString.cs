@@ -225,7 +225,7 @@ namespace Crestron.Logos.SplusObjects
 
         private CrestronString RemoveWithLockAndBufferEvent(int length, CrestronString str)
         {
-            bool b = false;
+            bool eventHeld = false;
 
             try
             {
@@ -239,7 +239,7 @@ namespace Crestron.Logos.SplusObjects
                 // Records that the event is held, so the finally block signals it only when the
                 // wait succeeded. Signalling after a failed wait would let another holder in at
                 // the same time.
-                b = true;
+                eventHeld = true;
 
                 if (this.m_sValue.Length < length || length <= 0)
                 {
@@ -256,7 +256,7 @@ namespace Crestron.Logos.SplusObjects
             {
                 // Every return inside the try, including the invalid-length one, passes through
                 // here, so the event is released on each exit path after a successful wait.
-                if (b)
+                if (eventHeld)
                 {
                     this.m_BufferReadyEvent.Set();
                 }
@@ -537,8 +537,7 @@ namespace Crestron.Logos.SplusObjects
         /// <returns>Converted string</returns>
         public Crestron.SimplSharp.SimplSharpString ToSimplSharpString(string newString, CrestronStringEncoding encoding)
         {
-            Crestron.SimplSharp.SimplSharpString sStr = new Crestron.SimplSharp.SimplSharpString(newString, encoding);
-            return sStr;
+            return new Crestron.SimplSharp.SimplSharpString(newString, encoding);
         }
 
         /// <summary>
@@ -548,8 +547,7 @@ namespace Crestron.Logos.SplusObjects
         /// <returns></returns>
         public static implicit operator Crestron.SimplSharp.SimplSharpString(CrestronString cStr)
         {
-            Crestron.SimplSharp.SimplSharpString sStr = new Crestron.SimplSharp.SimplSharpString(cStr.ToString(), cStr.StringEncoding);
-            return sStr;
+            return new Crestron.SimplSharp.SimplSharpString(cStr.ToString(), cStr.StringEncoding);
         }
 
         /// <summary>
