@@ -114,9 +114,7 @@ namespace Crestron.Logos.SplusObjects
         {
             get
             {
-                Int16 val = (Int16)m_usValue;
-                int retVal = val;
-                return retVal;
+                return (Int16)m_usValue;
             }
         }
 
