@@ -172,14 +172,14 @@ namespace Crestron.Logos.SplusManager
             CONSOLE_SERVICE_DATA_TYPE eDataType = (CONSOLE_SERVICE_DATA_TYPE)0;
             int delay = 0;
             int registerAttempts = 0;
-            CmdProcessorSplus split;
+            CmdProcessorSplus cmdProcessor;
              
             try
             {
-                split = (CmdProcessorSplus)processor;
+                cmdProcessor = (CmdProcessorSplus)processor;
                 while ((true))
                 {
-                    if (split.IsServiceAvailable)
+                    if (cmdProcessor.IsServiceAvailable)
                     {
                         if (ConsoleService.ReceiveMessageFromConsoleService(RecvBuffer, ref eDataType,
                                                                            ref param, ref cmdID, ref transId, ref ID))
@@ -191,7 +191,7 @@ namespace Crestron.Logos.SplusManager
                                 // command IDs must match the table positions used at registration.
                                 try
                                 {
-                                    CommandWithCallback pCommand = (CommandWithCallback)split.commands[(int)cmdID];
+                                    CommandWithCallback pCommand = (CommandWithCallback)cmdProcessor.commands[(int)cmdID];
                                     pCommand.function(param, transId, RecvBuffer.ToString());
                                 }
                                 catch (Exception e)
@@ -210,7 +210,7 @@ namespace Crestron.Logos.SplusManager
                         else
                         {
                             ConsoleService.ErrLog.LogError("SysCmdProc: Error receiving data from service. Not available\r\n");
-                            split.IsServiceAvailable = false;
+                            cmdProcessor.IsServiceAvailable = false;
                         }
                     }
                     else
@@ -221,7 +221,7 @@ namespace Crestron.Logos.SplusManager
                         {
                             if (registerAttempts < 5)
                             {
-                                split.IsServiceAvailable = ConsoleService.RegisterCmdProcessorWithInstance(ref processor); 
+                                cmdProcessor.IsServiceAvailable = ConsoleService.RegisterCmdProcessorWithInstance(ref processor); 
                                 registerAttempts++;
                                 System.Threading.Thread.Sleep(2000);
                             }
@@ -605,7 +605,7 @@ namespace Crestron.Logos.SplusManager
                         {
                             string instanceName = "Unknown";
                             String subStr = item.Substring(2, 8);
-                            int shID = Int32.Parse(subStr, System.Globalization.NumberStyles.HexNumber);
+                            int threadId = Int32.Parse(subStr, System.Globalization.NumberStyles.HexNumber);
                             // Each instance's thread list is searched under that instance's
                             // critical section. The first instance owning the thread supplies the
                             // name, and "Unknown" remains when none does.
@@ -618,7 +618,7 @@ namespace Crestron.Logos.SplusManager
                                     SplusObjInstance.m_ThreadListCriticalSection.Enter();
                                     foreach (KeyValuePair<Thread, SplusExecutionContext> kvp2 in SplusObjInstance.ThreadList)
                                     {
-                                        if (shID == kvp2.Key.ManagedThreadId)
+                                        if (threadId == kvp2.Key.ManagedThreadId)
                                         {
                                             instanceName = SplusObjInstance.GetSymbolInstanceName().ToString();
                                             exitForEachLoop = true;
