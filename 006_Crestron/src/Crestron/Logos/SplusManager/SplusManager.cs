@@ -208,7 +208,7 @@ namespace Crestron.Logos.SplusManager
         {
             int sleeptime = 50;
             int curTickCount = Environment.TickCount;
-            int elapsedTime = 0;
+            int nowTickCount = 0;
 
             try
             {
@@ -223,13 +223,13 @@ namespace Crestron.Logos.SplusManager
                     Thread.Sleep(sleeptime);
                     // Environment.TickCount is a signed int that wraps, but the subtraction still
                     // gives the right gap across the wrap while the interval is short.
-                    elapsedTime = Environment.TickCount;
+                    nowTickCount = Environment.TickCount;
                     // Logs only when the 50 ms sleep overran by more than 20 ms. For example, with
                     // a tick gap of 75 ms the overrun is 25 ms and a line is logged; a gap of 68
                     // ms is not logged.
-                    if ((elapsedTime - curTickCount) > (sleeptime + 20))
+                    if ((nowTickCount - curTickCount) > (sleeptime + 20))
                     {
-                        Logger.Info(String.Format("App{0} - {1} - priority {2} \r\n", m_appNumber, elapsedTime - curTickCount, priority));
+                        Logger.Info(String.Format("App{0} - {1} - priority {2} \r\n", m_appNumber, nowTickCount - curTickCount, priority));
                     }
                     // Re-read after the log call, so time spent logging is not counted in the next
                     // interval.
