@@ -418,16 +418,16 @@ namespace Crestron.Logos.SplusManager
                         }
 
                         // Build our message
-                        String tstr = String.Empty;
+                        String message = String.Empty;
                         // Words are rejoined with single spaces and a trailing space is added. "3
                         // a  b" logs "a  b " because the empty word between the two spaces keeps
                         // the double space.
                         for (int i = 1; i < paramsList.Count; i++)
                         {
-                            tstr += paramsList[i] + " ";
+                            message += paramsList[i] + " ";
                         }
 
-                        if (CrestronLogger.WriteToLog(tstr, debugLevel) == false)
+                        if (CrestronLogger.WriteToLog(message, debugLevel) == false)
                             ConsoleServiceInterface.SendMessageToConsoleService("\t" + "Unable to log message." + "\r\n", Crestron.Console.CONSOLE_SERVICE_DATA_TYPE.STDOUT,
                                                                             transId, 1);
                         else
