@@ -520,7 +520,7 @@ namespace Crestron.Logos.SplusManager
 			// 0 asks for block 1 and app 3 for block 7.
 			myNvramRequest.AppNumber = (myNvramRequest.AppNumber * 2) + 1;
 			myNvramRequest.SizeRequested = nvSize;
-			byte[] dwIoControlCode = myNvramRequest.GetBytes();
+			byte[] ioctlBuffer = myNvramRequest.GetBytes();
 			UInt32 retBytes = 0;
 
 			/* Updates for unregistered apps recovery */
@@ -545,8 +545,8 @@ namespace Crestron.Logos.SplusManager
 						CoreDLL.DeviceIoControlCE(
 						(int)nvrDriverHandle,
 						CoreDLL.IOCTL_NVRAM_ALLOCATE_BLOCK,
-						dwIoControlCode,
-						(UInt32)dwIoControlCode.Length,
+						ioctlBuffer,
+						(UInt32)ioctlBuffer.Length,
 						null,
 						0,
 						ref retBytes,
@@ -573,9 +573,9 @@ namespace Crestron.Logos.SplusManager
 	
 					// A program counts as unregistered when its LogicEngine\AppNN key is absent.
 					// The key is opened read-only and closed again at once.
-					for(int iAppId1 = 1; iAppId1 <= m_iNumProgramsSupported; iAppId1++)
+					for(int iAppIdIndex = 1; iAppIdIndex <= m_iNumProgramsSupported; iAppIdIndex++)
 					{
-						key = Registry.LocalMachine.OpenSubKey(String.Format(@"Crestron\Start\LogicEngine\App{0:00}", iAppId1), false);
+						key = Registry.LocalMachine.OpenSubKey(String.Format(@"Crestron\Start\LogicEngine\App{0:00}", iAppIdIndex), false);
 
 						if (key != null)
 						{
@@ -583,7 +583,7 @@ namespace Crestron.Logos.SplusManager
 						}
 						else
 						{
-							bAppIdDetails[iAppId1] = true;
+							bAppIdDetails[iAppIdIndex] = true;
 							bStopStartedFirst = true;
 						}
 					}
@@ -592,8 +592,8 @@ namespace Crestron.Logos.SplusManager
 					// through to the failure path below.
 					if (bStopStartedFirst)
 					{
-						dwIoControlCode = null;
-						dwIoControlCode = new byte[4];
+						ioctlBuffer = null;
+						ioctlBuffer = new byte[4];
 
 						if (InitialParametersClass.IsPlatformWindowsCe())
 						{
@@ -603,7 +603,7 @@ namespace Crestron.Logos.SplusManager
 							CoreDLL.IOCTL_NVRAM_GET_TOTAL_FREE_MEM,
 							null,
 							0,
-							dwIoControlCode,
+							ioctlBuffer,
 							sizeof(UInt32),
 							ref retBytes,
 							IntPtr.Zero);
@@ -619,7 +619,7 @@ namespace Crestron.Logos.SplusManager
 							{
 								// On CE the free-memory figure comes back in the 4-byte buffer, so
 								// it is read from there. The DLL path fills uiFreeMemory directly.
-								uiFreeMemory = BitConverter.ToUInt32(dwIoControlCode, 0);
+								uiFreeMemory = BitConverter.ToUInt32(ioctlBuffer, 0);
 							}
 
 							for (int iAppIdIndex = 1; iAppIdIndex <= m_iNumProgramsSupported && bSufficientMem == false; iAppIdIndex++)
@@ -638,7 +638,7 @@ namespace Crestron.Logos.SplusManager
 											bOffsetAppId[0] = Convert.ToByte( iAppId );
 										}
 											
-										dwIoControlCode.Initialize();
+										ioctlBuffer.Initialize();
 
 										if (InitialParametersClass.IsPlatformWindowsCe())
 										{
@@ -648,7 +648,7 @@ namespace Crestron.Logos.SplusManager
 											CoreDLL.IOCTL_NVRAM_GET_BLOCK_SIZE,
 											bOffsetAppId,
 											sizeof(byte),
-											dwIoControlCode,
+											ioctlBuffer,
 											sizeof(UInt32),
 											ref retBytes,
 											IntPtr.Zero);
@@ -662,7 +662,7 @@ namespace Crestron.Logos.SplusManager
 										{
 											if (InitialParametersClass.IsPlatformWindowsCe())
 											{
-												uiRequestedBytes = BitConverter.ToUInt32(dwIoControlCode, 0);
+												uiRequestedBytes = BitConverter.ToUInt32(ioctlBuffer, 0);
 											}
 
 											// Slots reporting a zero-byte block are skipped
@@ -747,16 +747,16 @@ namespace Crestron.Logos.SplusManager
 							// once more. Reclaimed space alone does not set the result.
 							if (bSufficientMem == true)
 							{
-								dwIoControlCode = null;
-								dwIoControlCode = myNvramRequest.GetBytes();
+								ioctlBuffer = null;
+								ioctlBuffer = myNvramRequest.GetBytes();
 
 								if (InitialParametersClass.IsPlatformWindowsCe())
 								{
 									if (CoreDLL.DeviceIoControlCE(
 										(int)nvrDriverHandle,
 										CoreDLL.IOCTL_NVRAM_ALLOCATE_BLOCK,
-										dwIoControlCode,
-									(UInt32)dwIoControlCode.Length,
+										ioctlBuffer,
+									(UInt32)ioctlBuffer.Length,
 										null,
 										0,
 										ref retBytes,
