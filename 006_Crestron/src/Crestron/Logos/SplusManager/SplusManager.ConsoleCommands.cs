@@ -303,7 +303,7 @@ namespace Crestron.Logos.SplusManager
                             if (m_DebugThreadAtInitialSPLUSPriority == null)
                             {
                              
-                                Crestron.Infrastructure.Logger.Info(string.Format("App {0} Launching debug thread at Initial SPLUS priority {1} ", m_appNumber, 150));
+                                Crestron.Infrastructure.Logger.Info(string.Format("App {0} Launching debug thread at Initial SPLUS priority {1} ", m_appNumber, SplusObject.SPLUS_INITIAL_PRIORITY));
                                 m_DebugThreadAtInitialSPLUSPriority = new System.Threading.Thread(debugThreadHandler);
                                 // On Mono or .NET the managed priority is used. Otherwise the
                                 // native priority (150 here, 255 for the final thread) is set
@@ -315,7 +315,7 @@ namespace Crestron.Logos.SplusManager
                                 else
                                 {
                                     NativeInterop.CoreDLL.SetThreadPriority(m_DebugThreadAtInitialSPLUSPriority,
-                                        150);
+                                        SplusObject.SPLUS_INITIAL_PRIORITY);
 
                                 }
                                 m_DebugThreadAtInitialSPLUSPriority.Start();
@@ -327,7 +327,7 @@ namespace Crestron.Logos.SplusManager
                             if (m_DebugThreadAtFinalSPLUSPriority == null)
                             {
                               
-                                Crestron.Infrastructure.Logger.Info(string.Format("App {0} Launching debug thread at Final SPLUS priority {1} ", m_appNumber, 255));
+                                Crestron.Infrastructure.Logger.Info(string.Format("App {0} Launching debug thread at Final SPLUS priority {1} ", m_appNumber, SplusObject.SPLUS_FINAL_PRIORITY));
                                 m_DebugThreadAtFinalSPLUSPriority = new System.Threading.Thread(debugThreadHandler);
                                 if (Crestron.SimplSharp.InitialParametersClass.IsRunningOnMonoOrDotNet())
                                 {
@@ -335,7 +335,7 @@ namespace Crestron.Logos.SplusManager
                                 }
                                 else
                                 {
-                                    NativeInterop.CoreDLL.SetThreadPriority(m_DebugThreadAtFinalSPLUSPriority, 255);
+                                    NativeInterop.CoreDLL.SetThreadPriority(m_DebugThreadAtFinalSPLUSPriority, SplusObject.SPLUS_FINAL_PRIORITY);
                                 }
                                 m_DebugThreadAtFinalSPLUSPriority.Start();
 
@@ -460,9 +460,8 @@ namespace Crestron.Logos.SplusManager
                     }
                     else
                     {
-                        string tempString = cmd;
                         int iSystemThreadPoolSize;
-                        string[] tempStrings = tempString.Split(new Char[] { ' ', ',' });
+                        string[] tempStrings = cmd.Split(new Char[] { ' ', ',' });
                         iSystemThreadPoolSize = 0;
                         try
                         {
@@ -588,9 +587,7 @@ namespace Crestron.Logos.SplusManager
                 {
                     ConsoleServiceInterface.SendMessageToConsoleService(string.Format("Maximum number of threads: {0}\r\n", m_ThreadPool.MaxThreads), CONSOLE_SERVICE_DATA_TYPE.CONSOLE_SERVICE_DATA_TYPE_TEXT, transId, 1);
                     ConsoleServiceInterface.SendMessageToConsoleService(string.Format("Active threads: {0}\r\n", m_ThreadPool.ActiveThreads), CONSOLE_SERVICE_DATA_TYPE.CONSOLE_SERVICE_DATA_TYPE_TEXT, transId, 1);
-                    // WaitingCallbacks is reached through WorkItemsGroupBase, so m_ThreadPool must
-                    // derive from it or this cast throws.
-                    ConsoleServiceInterface.SendMessageToConsoleService(string.Format("Waiting Callbacks: {0}\r\n", ((WorkItemsGroupBase)m_ThreadPool).WaitingCallbacks), CONSOLE_SERVICE_DATA_TYPE.CONSOLE_SERVICE_DATA_TYPE_TEXT, transId, 1);
+                    ConsoleServiceInterface.SendMessageToConsoleService(string.Format("Waiting Callbacks: {0}\r\n", m_ThreadPool.WaitingCallbacks), CONSOLE_SERVICE_DATA_TYPE.CONSOLE_SERVICE_DATA_TYPE_TEXT, transId, 1);
                     ConsoleServiceInterface.SendMessageToConsoleService(string.Format("Threads currently executing: {0}\r\n", m_ThreadPool.InUseThreads), CONSOLE_SERVICE_DATA_TYPE.CONSOLE_SERVICE_DATA_TYPE_TEXT, transId, 1);
                     ConsoleServiceInterface.SendMessageToConsoleService(string.Format("Max Threads concurrently executed: {0} at {1}\r\n", m_ThreadPool.MaxNumThreadsConcurrentlyExecuted, m_ThreadPool.DateTimeStampForMaxNumThreadsConcurrentlyExecuted), CONSOLE_SERVICE_DATA_TYPE.CONSOLE_SERVICE_DATA_TYPE_TEXT, transId, 1);
 
