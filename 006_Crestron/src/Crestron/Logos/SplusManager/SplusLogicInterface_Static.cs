@@ -28,8 +28,7 @@ namespace Crestron.Logos.SplusManager
         {
             var data = new byte[8];
             Array.Copy(BitConverter.GetBytes(AppNumber), 0, data, 0, 4);
-            var temp = BitConverter.GetBytes(SizeRequested);
-            Array.Copy(temp, 0, data, 4, 4);
+            Array.Copy(BitConverter.GetBytes(SizeRequested), 0, data, 4, 4);
             return data;
         }
     }
