@@ -172,14 +172,14 @@ namespace Crestron.Logos.SplusManager
             CONSOLE_SERVICE_DATA_TYPE eDataType = (CONSOLE_SERVICE_DATA_TYPE)0;
             int delay = 0;
             int registerAttempts = 0;
-            CmdProcessorSplus split;
+            CmdProcessorSplus cmdProcessor;
              
             try
             {
-                split = (CmdProcessorSplus)processor;
+                cmdProcessor = (CmdProcessorSplus)processor;
                 while ((true))
                 {
-                    if (split.IsServiceAvailable)
+                    if (cmdProcessor.IsServiceAvailable)
                     {
                         if (ConsoleService.ReceiveMessageFromConsoleService(RecvBuffer, ref eDataType,
                                                                            ref param, ref cmdID, ref transId, ref ID))
@@ -191,7 +191,7 @@ namespace Crestron.Logos.SplusManager
                                 // command IDs must match the table positions used at registration.
                                 try
                                 {
-                                    CommandWithCallback pCommand = (CommandWithCallback)split.commands[(int)cmdID];
+                                    CommandWithCallback pCommand = (CommandWithCallback)cmdProcessor.commands[(int)cmdID];
                                     pCommand.function(param, transId, RecvBuffer.ToString());
                                 }
                                 catch (Exception e)
@@ -210,7 +210,7 @@ namespace Crestron.Logos.SplusManager
                         else
                         {
                             ConsoleService.ErrLog.LogError("SysCmdProc: Error receiving data from service. Not available\r\n");
-                            split.IsServiceAvailable = false;
+                            cmdProcessor.IsServiceAvailable = false;
                         }
                     }
                     else
@@ -221,7 +221,7 @@ namespace Crestron.Logos.SplusManager
                         {
                             if (registerAttempts < 5)
                             {
-                                split.IsServiceAvailable = ConsoleService.RegisterCmdProcessorWithInstance(ref processor); 
+                                cmdProcessor.IsServiceAvailable = ConsoleService.RegisterCmdProcessorWithInstance(ref processor); 
                                 registerAttempts++;
                                 System.Threading.Thread.Sleep(2000);
                             }
@@ -303,7 +303,7 @@ namespace Crestron.Logos.SplusManager
                             if (m_DebugThreadAtInitialSPLUSPriority == null)
                             {
                              
-                                Crestron.Infrastructure.Logger.Info(string.Format("App {0} Launching debug thread at Initial SPLUS priority {1} ", m_appNumber, 150));
+                                Crestron.Infrastructure.Logger.Info(string.Format("App {0} Launching debug thread at Initial SPLUS priority {1} ", m_appNumber, SplusObject.SPLUS_INITIAL_PRIORITY));
                                 m_DebugThreadAtInitialSPLUSPriority = new System.Threading.Thread(debugThreadHandler);
                                 // On Mono or .NET the managed priority is used. Otherwise the
                                 // native priority (150 here, 255 for the final thread) is set
@@ -315,7 +315,7 @@ namespace Crestron.Logos.SplusManager
                                 else
                                 {
                                     NativeInterop.CoreDLL.SetThreadPriority(m_DebugThreadAtInitialSPLUSPriority,
-                                        150);
+                                        SplusObject.SPLUS_INITIAL_PRIORITY);
 
                                 }
                                 m_DebugThreadAtInitialSPLUSPriority.Start();
@@ -327,7 +327,7 @@ namespace Crestron.Logos.SplusManager
                             if (m_DebugThreadAtFinalSPLUSPriority == null)
                             {
                               
-                                Crestron.Infrastructure.Logger.Info(string.Format("App {0} Launching debug thread at Final SPLUS priority {1} ", m_appNumber, 255));
+                                Crestron.Infrastructure.Logger.Info(string.Format("App {0} Launching debug thread at Final SPLUS priority {1} ", m_appNumber, SplusObject.SPLUS_FINAL_PRIORITY));
                                 m_DebugThreadAtFinalSPLUSPriority = new System.Threading.Thread(debugThreadHandler);
                                 if (Crestron.SimplSharp.InitialParametersClass.IsRunningOnMonoOrDotNet())
                                 {
@@ -335,7 +335,7 @@ namespace Crestron.Logos.SplusManager
                                 }
                                 else
                                 {
-                                    NativeInterop.CoreDLL.SetThreadPriority(m_DebugThreadAtFinalSPLUSPriority, 255);
+                                    NativeInterop.CoreDLL.SetThreadPriority(m_DebugThreadAtFinalSPLUSPriority, SplusObject.SPLUS_FINAL_PRIORITY);
                                 }
                                 m_DebugThreadAtFinalSPLUSPriority.Start();
 
@@ -460,9 +460,8 @@ namespace Crestron.Logos.SplusManager
                     }
                     else
                     {
-                        string tempString = cmd;
                         int iSystemThreadPoolSize;
-                        string[] tempStrings = tempString.Split(new Char[] { ' ', ',' });
+                        string[] tempStrings = cmd.Split(new Char[] { ' ', ',' });
                         iSystemThreadPoolSize = 0;
                         try
                         {
@@ -588,9 +587,7 @@ namespace Crestron.Logos.SplusManager
                 {
                     ConsoleServiceInterface.SendMessageToConsoleService(string.Format("Maximum number of threads: {0}\r\n", m_ThreadPool.MaxThreads), CONSOLE_SERVICE_DATA_TYPE.CONSOLE_SERVICE_DATA_TYPE_TEXT, transId, 1);
                     ConsoleServiceInterface.SendMessageToConsoleService(string.Format("Active threads: {0}\r\n", m_ThreadPool.ActiveThreads), CONSOLE_SERVICE_DATA_TYPE.CONSOLE_SERVICE_DATA_TYPE_TEXT, transId, 1);
-                    // WaitingCallbacks is reached through WorkItemsGroupBase, so m_ThreadPool must
-                    // derive from it or this cast throws.
-                    ConsoleServiceInterface.SendMessageToConsoleService(string.Format("Waiting Callbacks: {0}\r\n", ((WorkItemsGroupBase)m_ThreadPool).WaitingCallbacks), CONSOLE_SERVICE_DATA_TYPE.CONSOLE_SERVICE_DATA_TYPE_TEXT, transId, 1);
+                    ConsoleServiceInterface.SendMessageToConsoleService(string.Format("Waiting Callbacks: {0}\r\n", m_ThreadPool.WaitingCallbacks), CONSOLE_SERVICE_DATA_TYPE.CONSOLE_SERVICE_DATA_TYPE_TEXT, transId, 1);
                     ConsoleServiceInterface.SendMessageToConsoleService(string.Format("Threads currently executing: {0}\r\n", m_ThreadPool.InUseThreads), CONSOLE_SERVICE_DATA_TYPE.CONSOLE_SERVICE_DATA_TYPE_TEXT, transId, 1);
                     ConsoleServiceInterface.SendMessageToConsoleService(string.Format("Max Threads concurrently executed: {0} at {1}\r\n", m_ThreadPool.MaxNumThreadsConcurrentlyExecuted, m_ThreadPool.DateTimeStampForMaxNumThreadsConcurrentlyExecuted), CONSOLE_SERVICE_DATA_TYPE.CONSOLE_SERVICE_DATA_TYPE_TEXT, transId, 1);
 
@@ -605,7 +602,7 @@ namespace Crestron.Logos.SplusManager
                         {
                             string instanceName = "Unknown";
                             String subStr = item.Substring(2, 8);
-                            int shID = Int32.Parse(subStr, System.Globalization.NumberStyles.HexNumber);
+                            int threadId = Int32.Parse(subStr, System.Globalization.NumberStyles.HexNumber);
                             // Each instance's thread list is searched under that instance's
                             // critical section. The first instance owning the thread supplies the
                             // name, and "Unknown" remains when none does.
@@ -618,7 +615,7 @@ namespace Crestron.Logos.SplusManager
                                     SplusObjInstance.m_ThreadListCriticalSection.Enter();
                                     foreach (KeyValuePair<Thread, SplusExecutionContext> kvp2 in SplusObjInstance.ThreadList)
                                     {
-                                        if (shID == kvp2.Key.ManagedThreadId)
+                                        if (threadId == kvp2.Key.ManagedThreadId)
                                         {
                                             instanceName = SplusObjInstance.GetSymbolInstanceName().ToString();
                                             exitForEachLoop = true;
