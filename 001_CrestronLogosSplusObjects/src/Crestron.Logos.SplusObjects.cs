@@ -97,7 +97,7 @@ namespace Crestron.Logos.SplusObjects
                                 // Code page 28591 (ISO-8859-1) maps each byte to one char, so
                                 // string length equals byte count and arbitrary binary data
                                 // survives the round trip.
-                                SocketRxBuf.AppendValue((Encoding.GetEncoding(28591).GetString(pIncomingBuffer, 0, incomingMessageLength)));
+                                SocketRxBuf.AppendValue((Encoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE).GetString(pIncomingBuffer, 0, incomingMessageLength)));
                             }
                         }
                         else
@@ -111,7 +111,7 @@ namespace Crestron.Logos.SplusObjects
                                     SocketRxBuf.UpdateValue(Encoding.Unicode.GetString(pIncomingBuffer, (incomingMessageLength - m_bufferSize + 1), (m_bufferSize - 1))); // Capture the last part of the string that fits the buffer
                                 }
                                 else {
-                                    SocketRxBuf.UpdateValue(Encoding.GetEncoding(28591).GetString(pIncomingBuffer, (incomingMessageLength - m_bufferSize + 1), (m_bufferSize - 1))); // Capture the last part of the string that fits the buffer
+                                    SocketRxBuf.UpdateValue(Encoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE).GetString(pIncomingBuffer, (incomingMessageLength - m_bufferSize + 1), (m_bufferSize - 1))); // Capture the last part of the string that fits the buffer
                                 }
                             }
                             else {
@@ -123,7 +123,7 @@ namespace Crestron.Logos.SplusObjects
                                     SocketRxBuf.AppendValue(Encoding.Unicode.GetString(pIncomingBuffer, 0, incomingMessageLength));
                                 }
                                 else {
-                                    SocketRxBuf.AppendValue(Encoding.GetEncoding(28591).GetString(pIncomingBuffer, 0, incomingMessageLength));
+                                    SocketRxBuf.AppendValue(Encoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE).GetString(pIncomingBuffer, 0, incomingMessageLength));
                                 }
                             }
                             // Reported after the data has been stored, so the overflow is only
@@ -152,7 +152,7 @@ namespace Crestron.Logos.SplusObjects
                             SocketRxBuf.UpdateValue(Encoding.Unicode.GetString(pIncomingBuffer, 0, incomingMessageLength));
                         }
                         else {
-                            SocketRxBuf.UpdateValue(Encoding.GetEncoding(28591).GetString(pIncomingBuffer, 0, incomingMessageLength));
+                            SocketRxBuf.UpdateValue(Encoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE).GetString(pIncomingBuffer, 0, incomingMessageLength));
                         }
                         SocketRxBuf.HandleSocketChange(OnSocketReceive, this);
                     }
@@ -289,7 +289,7 @@ namespace Crestron.Logos.SplusObjects
                 }
 
                 // use the Crestron Command API to send a command to the system
-                if (m_Owner.SendAndWaitCommandToTransportFunction((command.ToString()), (uint)(100000), ref resp))
+                if (m_Owner.SendAndWaitCommandToTransportFunction((command.ToString()), (uint)EClientServerDefines.CONSOLE_SERVICE_MAX_COMMAND_RESPONSE_TIMEOUT, ref resp))
                 {
                     response = resp.ToString();
 
@@ -315,7 +315,7 @@ namespace Crestron.Logos.SplusObjects
                     {
                         command = new StringBuilder("TESTDNS " + hostName + "\r\n");
                         resp = new StringBuilder(256);
-                        if (m_Owner.SendAndWaitCommandToTransportFunction(command.ToString(), (uint)(100000), ref resp))
+                        if (m_Owner.SendAndWaitCommandToTransportFunction(command.ToString(), (uint)EClientServerDefines.CONSOLE_SERVICE_MAX_COMMAND_RESPONSE_TIMEOUT, ref resp))
                         {
                             response = resp.ToString();
                             if (response.Contains("."))

@@ -108,7 +108,7 @@ namespace Crestron.Logos.SplusObjects
             // half-second pause.
             if (m_ReconnectOnFail)
             {
-                Thread.Sleep(500);
+                Thread.Sleep(EClientServerDefines.ETHERNET_TCP_CLIENT_RECONNECT_WAIT_TIME_IN_MS);
                 StartClientConnectTask();
             }
         }
@@ -275,7 +275,7 @@ namespace Crestron.Logos.SplusObjects
         public virtual void ClientConnectThreadFunction(object state)
         {
             int RetriesForDNSLookup = 0;
-            int ReconnectDelay = 4000;
+            int ReconnectDelay = EClientServerDefines.ETHERNET_CLIENT_INIT_WAIT_TIME_IN_MS;
             StringBuilder resolvedIPAddress = new StringBuilder();
 
             try
@@ -420,7 +420,7 @@ namespace Crestron.Logos.SplusObjects
                     }
 
                     // increase reconnect delay
-                    if (ReconnectDelay < 64000)
+                    if (ReconnectDelay < EClientServerDefines.ETHERNET_CLIENT_MAX_WAIT_TIME_IN_MS)
                     {
                         ReconnectDelay *= 2;
                     }

@@ -73,7 +73,7 @@ namespace Crestron.Logos.SplusObjects
 				pSocketServer = new ASocketTcpServer( false, rcvThreadPriority);
 				pSocketServer.GetPort = -1;  // For no auto-port feature
 				// One client at a time; a new accept replaces the stored client container.
-				pSocketServer.GetMaxClientConnections = 1;
+				pSocketServer.GetMaxClientConnections = EClientServerDefines.ETHERNET_SERVER_MAX_NUM_CONNECTIONS;
 				pSocketServer.GetSizeOfRawBuffer = BufferSize;              // min size of BufferSize determined by client socket size
 
 				SplusSocket = server;

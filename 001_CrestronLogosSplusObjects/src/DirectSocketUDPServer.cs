@@ -221,10 +221,10 @@ namespace Crestron.Logos.SplusObjects
                         
                         if (SplusSocket.m_Owner.iNumExternalEthernetInterfaces != 0)
                         {
-                            // Adapter 255 means none chosen yet. The adapter is then picked from
+                            // ETHERNET_INVALID means none chosen yet. The adapter is then picked from
                             // the address: external or USB when external interfaces exist,
                             // internal otherwise.
-                            if ((int)SplusSocket.m_eWhichAdapter == 255)
+                            if (SplusSocket.m_eWhichAdapter == EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID)
                             {
                                 SplusSocket.m_eWhichAdapter = EthernetAdapter.GetExternalOrUsbAdapterBasedOnAddress(UDPServerAddress);
                             }
@@ -240,7 +240,7 @@ namespace Crestron.Logos.SplusObjects
                         }
                         else
                         {
-                            if ((int)SplusSocket.m_eWhichAdapter == 255)
+                            if (SplusSocket.m_eWhichAdapter == EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID)
                             {
                                 SplusSocket.m_eWhichAdapter = EthernetAdapter.GetInternalAdapterBasedOnAddress(UDPServerAddress);
                             }

@@ -18,7 +18,7 @@ namespace Crestron.Logos
         private static StringBuilder lanSubnetMaskString;
         private static StringBuilder lanIPAddressMaskString;
         public static bool bDoCheckForIPAddressBlocking = false;
-        private static ETHERNET_ADAPTERS m_eEnumForSecondAdapter = (ETHERNET_ADAPTERS)255;
+        private static ETHERNET_ADAPTERS m_eEnumForSecondAdapter = ETHERNET_ADAPTERS.NO_ADAPTERS;
 
         /// <summary>
         /// Reads the registry once per process to decide whether IP blocking is checked and which
@@ -53,9 +53,9 @@ namespace Crestron.Logos
                 }
             }
 
-            // 255 is the value used when no second adapter is found. It stays 255 if the
+            // NO_ADAPTERS is the value used when no second adapter is found. It stays so if the
             // AdapterMap key is missing or holds no entry above the second internal adapter.
-            m_eEnumForSecondAdapter = (ETHERNET_ADAPTERS)255;
+            m_eEnumForSecondAdapter = ETHERNET_ADAPTERS.NO_ADAPTERS;
             uint uiNumberOfInternalAdapters = EthernetCommandUtilityNativeInterface.GetNumInternEthernetDevs();
 
             // The adapter map is read only when more than one internal Ethernet device is
