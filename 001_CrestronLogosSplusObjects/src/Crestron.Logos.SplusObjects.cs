@@ -37,7 +37,7 @@ namespace Crestron.Logos.SplusObjects
             EthernetEnabled = owner.IsEthernetEnabled;
             m_Owner = owner;
             m_bufferSize = BufferSize;
-            SocketRxBuf = new SocketString((int)m_bufferSize, this.m_Owner);
+            SocketRxBuf = new SocketString(m_bufferSize, this.m_Owner);
             OnSocketReceive = new List<SocketHandlerWrapper>();
             OnSocketConnect = new List<SocketHandlerWrapper>();
             OnSocketDisconnect = new List<SocketHandlerWrapper>();
@@ -880,9 +880,9 @@ namespace Crestron.Logos.SplusObjects
             int bytesRead;
             EndPoint endPoint;
             if (isIPv6 && InitialParametersClass.IsIPv6Enabled) {
-                endPoint = (EndPoint)new IPEndPoint(IPAddress.IPv6Any, 0);
+                endPoint = new IPEndPoint(IPAddress.IPv6Any, 0);
             } else {
-                endPoint = (EndPoint)new IPEndPoint(IPAddress.Any, 0);
+                endPoint = new IPEndPoint(IPAddress.Any, 0);
             }
 
             if (InitialParametersClass.IsShowExtraEnabled) {

@@ -97,7 +97,7 @@ namespace Crestron.Logos.SplusObjects
                 {
                     incomingMessageLength = 0;
 
-                    Array.Clear((Array)pIncomingBuffer, 0, pIncomingBuffer.Length);
+                    Array.Clear(pIncomingBuffer, 0, pIncomingBuffer.Length);
                     incomingMessageLength = 0;
 
                     return;
