@@ -776,12 +776,7 @@ namespace Crestron.Logos.SplusObjects
         }
         
         private bool FwAddressCheck (IPAddress ipaddress, DirectSocketUDPServer udpServer) {
-            bool ret = false;
-
-            ret = ipaddress.IsPartOf(udpServer.CurrentIPAddresses);
-
-            return ret;
-            
+            return ipaddress.IsPartOf(udpServer.CurrentIPAddresses);
         }
         
         /// <summary>
@@ -941,7 +936,6 @@ namespace Crestron.Logos.SplusObjects
         /// </summary>
         public Socket AddServerToList(DirectSocketUDPServer pUDPServer, IPAddress ipAddress) 
         {
-            Socket retSock = null;
             try
             {
                 lock (m_pPortSpecificSocketList)
@@ -1031,7 +1025,7 @@ namespace Crestron.Logos.SplusObjects
                             m_pUdpSocket.Close();                           // close the socket and clean up object
                             m_pUdpSocket = null;
 
-                            return retSock;
+                            return null;
                         }
                     }
                     else if (pUDPServer.IsBroadcastSocket)

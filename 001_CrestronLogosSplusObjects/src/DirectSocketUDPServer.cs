@@ -134,7 +134,6 @@ namespace Crestron.Logos.SplusObjects
         {
             bool enabled = false;
             bool addressParseSuccess = false;
-            StringBuilder ipAddress = new StringBuilder(20);
             bool isMulticast = false;
             bool isBroadcast = false;
 
@@ -330,9 +329,7 @@ namespace Crestron.Logos.SplusObjects
 
         private bool AddPortMappingWithAddress(string IpAddressString, uint PortNumber, string Protocol)
         {
-            bool retVal = false;
-            retVal = EthernetCommandUtilityNativeInterface.iMXPATAddWithAddress(IpAddressString, PortNumber, Protocol);
-            return retVal;
+            return EthernetCommandUtilityNativeInterface.iMXPATAddWithAddress(IpAddressString, PortNumber, Protocol);
         }
 
         /// <summary>

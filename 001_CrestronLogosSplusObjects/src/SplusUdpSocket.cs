@@ -187,9 +187,7 @@ namespace Crestron.Logos.SplusObjects
 
         private bool RemovePortMappingWithAddress(string IpAddressString, uint PortNumber, string Protocol)
         {
-            bool retVal = false;
-            retVal = EthernetCommandUtilityNativeInterface.iMXPATRemoveWithAddress(IpAddressString, PortNumber, Protocol);
-            return retVal;
+            return EthernetCommandUtilityNativeInterface.iMXPATRemoveWithAddress(IpAddressString, PortNumber, Protocol);
         }
 
         /// <summary>
@@ -337,12 +335,10 @@ namespace Crestron.Logos.SplusObjects
                 byte[] toSend;
 
                 bool isAny = false;
-                IPAddress trial_IP_Address;
                 // If reading udpAddress throws, the check falls back to comparing the stored
                 // string with the IPv4 any address.
                 try { 
-                    trial_IP_Address =  NetworkDriver.udpAddress;
-                    isAny = IPAddressExtensions.IsAny(trial_IP_Address);
+                    isAny = IPAddressExtensions.IsAny(NetworkDriver.udpAddress);
                 }
                 catch (Exception)
                 {
