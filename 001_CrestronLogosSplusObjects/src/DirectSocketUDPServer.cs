@@ -21,7 +21,7 @@ namespace Crestron.Logos.SplusObjects
         /// <summary>
         /// volatile because the flag is set on disable and read on the receive path.
         /// </summary>
-        private volatile bool m_bDumpIncomingData; // CSPL-15
+        private volatile bool m_bDumpIncomingData;
         internal IPAddress udpAddress;
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace Crestron.Logos.SplusObjects
                 {
                     incomingMessageLength = 0;
 
-                    Array.Clear((Array)pIncomingBuffer, 0, pIncomingBuffer.Length);
+                    Array.Clear(pIncomingBuffer, 0, pIncomingBuffer.Length);
                     incomingMessageLength = 0;
 
                     return;
@@ -134,7 +134,6 @@ namespace Crestron.Logos.SplusObjects
         {
             bool enabled = false;
             bool addressParseSuccess = false;
-            StringBuilder ipAddress = new StringBuilder(20);
             bool isMulticast = false;
             bool isBroadcast = false;
 
@@ -221,10 +220,10 @@ namespace Crestron.Logos.SplusObjects
                         
                         if (SplusSocket.m_Owner.iNumExternalEthernetInterfaces != 0)
                         {
-                            // Adapter 255 means none chosen yet. The adapter is then picked from
+                            // ETHERNET_INVALID means none chosen yet. The adapter is then picked from
                             // the address: external or USB when external interfaces exist,
                             // internal otherwise.
-                            if ((int)SplusSocket.m_eWhichAdapter == 255)
+                            if (SplusSocket.m_eWhichAdapter == EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID)
                             {
                                 SplusSocket.m_eWhichAdapter = EthernetAdapter.GetExternalOrUsbAdapterBasedOnAddress(UDPServerAddress);
                             }
@@ -240,7 +239,7 @@ namespace Crestron.Logos.SplusObjects
                         }
                         else
                         {
-                            if ((int)SplusSocket.m_eWhichAdapter == 255)
+                            if (SplusSocket.m_eWhichAdapter == EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID)
                             {
                                 SplusSocket.m_eWhichAdapter = EthernetAdapter.GetInternalAdapterBasedOnAddress(UDPServerAddress);
                             }
@@ -330,9 +329,7 @@ namespace Crestron.Logos.SplusObjects
 
         private bool AddPortMappingWithAddress(string IpAddressString, uint PortNumber, string Protocol)
         {
-            bool retVal = false;
-            retVal = EthernetCommandUtilityNativeInterface.iMXPATAddWithAddress(IpAddressString, PortNumber, Protocol);
-            return retVal;
+            return EthernetCommandUtilityNativeInterface.iMXPATAddWithAddress(IpAddressString, PortNumber, Protocol);
         }
 
         /// <summary>
