@@ -171,7 +171,7 @@ namespace Crestron.Logos.SplusObjects
             if ( m_bIsArray ) 
                 SigInfo.LastModified = (ushort)(m_uiJoin - m_uiStartIndex);
 			string dataStr;
-            bool bafWaithandleFlag = false;
+            bool updateFailed = false;
 
             if ( !m_BufferReadyEvent.WaitOne( m_Owner.BufferReadyEventLongTimeOut,false ) )
             {
@@ -192,7 +192,7 @@ namespace Crestron.Logos.SplusObjects
             }
             catch (Exception e)
             {
-                bafWaithandleFlag = true;
+                updateFailed = true;
                 dataStr = this.GetStringFragmentForError(SigInfo.m_sStringValue.Value.ToString());
                 m_Owner.Error(Crestron.Infrastructure.ErrorLogger.ECrestronErrorLevels.e_CRESTRON_ERROR_WARNING, "Exception updating buffer input data {0}: {1}", dataStr, e);
             }
@@ -203,7 +203,7 @@ namespace Crestron.Logos.SplusObjects
                 m_BufferReadyEvent.Set();
                 // Nothing is signalled when the assignment threw, so no one wakes for data that
                 // was not stored.
-                if (!bafWaithandleFlag)
+                if (!updateFailed)
                 {
                     HandleSerialChange(SigInfo);
                 }
@@ -1044,11 +1044,11 @@ namespace Crestron.Logos.SplusObjects
         {
             if (retriggerArgs != null)
             {
-                GatherEventArgs timer = this.retriggerArgs;
+                GatherEventArgs pendingArgs = this.retriggerArgs;
                 this.retriggerArgs = null;
                 _gatherAsyncMatchCriteria.PauseTimeoutTimer();
                 this.ResetGatherAsyncState();
-                m_Owner.SpawnGatherAsync(matchHandler, timer);
+                m_Owner.SpawnGatherAsync(matchHandler, pendingArgs);
             }
             else
             {

@@ -21,10 +21,10 @@ namespace Crestron.Logos.SplusObjects
         public bool IsArray { get; set; }
         public bool IsNV { get; set; }
 
-        public SplusStructAttribute(int idx, bool isStr, bool isnv)
+        public SplusStructAttribute(int idx, bool isStruct, bool isnv)
         {
             this.Index = idx;
-            this.IsStruct = isStr;
+            this.IsStruct = isStruct;
             this.IsNV = isnv;
         }
 
