@@ -301,10 +301,9 @@ namespace Crestron.Logos.SplusObjects
 
                 if (!m_BufferReadyEvent.WaitOne(timeout, false))
                 {
-                    string str1 = "";
                     m_Owner.Error("Gather_String: Could not get m_BufferReadyEvent 1. timeout = {0}\r\n", timeout);
 
-                    return new CrestronString(str1, this.StringEncoding, 0, m_Owner);
+                    return new CrestronString("", this.StringEncoding, 0, m_Owner);
                 }
                 // m_iWhereToStartFindInGather is 1-based. The +1 turns IndexOf's -1 (not found)
                 // into 0, which is the loop's not-found test.
@@ -320,8 +319,7 @@ namespace Crestron.Logos.SplusObjects
 
                         if (timeout < 0)
                         {
-                            string str1 = "";
-                            return new CrestronString(str1, this.StringEncoding, 0, m_Owner);
+                            return new CrestronString("", this.StringEncoding, 0, m_Owner);
                         }
 
                         sw.Restart();
@@ -337,8 +335,7 @@ namespace Crestron.Logos.SplusObjects
                      // buffer is searched.
                      if (!WaitForInput(timeout))
                      {
-                         string str1 = "";
-                         return new CrestronString(str1, this.StringEncoding, 0, m_Owner);
+                         return new CrestronString("", this.StringEncoding, 0, m_Owner);
                      }
 
                     if (sw != null)
@@ -347,8 +344,7 @@ namespace Crestron.Logos.SplusObjects
 
                         if (timeout < 0)
                         {
-                            string str1 = "";
-                            return new CrestronString(str1, this.StringEncoding, 0, m_Owner);
+                            return new CrestronString("", this.StringEncoding, 0, m_Owner);
                         }
 
                         sw.Restart();
@@ -356,9 +352,8 @@ namespace Crestron.Logos.SplusObjects
 
                     if (!m_BufferReadyEvent.WaitOne(timeout, false))
                     {
-                        string str1 = "";
                         m_Owner.Error("Gather_String: Could not get m_BufferReadyEvent 2. timeout = {0}\r\n", timeout);
-                        return new CrestronString(str1, this.StringEncoding, 0, m_Owner);
+                        return new CrestronString("", this.StringEncoding, 0, m_Owner);
                     }
 
                     indx = this.IndexOf(matchStr, m_iWhereToStartFindInGather - 1) + 1;
@@ -579,13 +574,11 @@ namespace Crestron.Logos.SplusObjects
         public CrestronString Gather(int length, int timeout)
         {
             Stopwatch sw = null;            
-            int buffLen;
             bool ret = true;
             int oldPriority = 0;
             try
             {
                 // Timeout scaling and the 10 ms minimum are the same as in the delimiter Gather.
-                buffLen = length;
 
                 #region Set Thread Attributes
 
@@ -606,14 +599,13 @@ namespace Crestron.Logos.SplusObjects
 
                 if (!m_BufferReadyEvent.WaitOne(timeout, false))
                 {
-                    string str = "";
                     m_Owner.Error("Gather_Length:Could not get m_BufferReadyEvent 1. timeout = {0}\r\n", timeout);
-                    return new CrestronString( str, this.StringEncoding, 0, m_Owner);
+                    return new CrestronString("", this.StringEncoding, 0, m_Owner);
                 }
 
                 // The loop re-checks after every wake-up, because one arrival may add fewer
                 // characters than are still missing.
-                while (Value.Length < buffLen)
+                while (Value.Length < length)
                 {
                     if (sw != null)
                     {
@@ -621,8 +613,7 @@ namespace Crestron.Logos.SplusObjects
 
                         if (timeout < 0)
                         {
-                            string str = "";
-                            return new CrestronString(str, this.StringEncoding, 0, m_Owner);
+                            return new CrestronString("", this.StringEncoding, 0, m_Owner);
                         }
 
                         sw.Restart();
@@ -630,8 +621,7 @@ namespace Crestron.Logos.SplusObjects
 
                     if (!WaitForInput(timeout))
                     {
-                        string str = "";
-                        return new CrestronString( str, this.StringEncoding, 0, m_Owner);   
+                        return new CrestronString("", this.StringEncoding, 0, m_Owner);   
                     }
 
 
@@ -641,8 +631,7 @@ namespace Crestron.Logos.SplusObjects
 
                         if (timeout < 0)
                         {
-                            string str = "";
-                            return new CrestronString(str, this.StringEncoding, 0, m_Owner);
+                            return new CrestronString("", this.StringEncoding, 0, m_Owner);
                         }
 
                         sw.Restart();
@@ -650,14 +639,13 @@ namespace Crestron.Logos.SplusObjects
 
                     if (!m_BufferReadyEvent.WaitOne(timeout, false))
                     {
-                        string str = "";
                         m_Owner.Error("Gather_Length: Could not get m_BufferReadyEvent 2. timeout = {0}\r\n", timeout);
-                        return new CrestronString(str, this.StringEncoding, 0, m_Owner);
+                        return new CrestronString("", this.StringEncoding, 0, m_Owner);
                     }
 
                 }
 
-                return new CrestronString(Remove(buffLen, false), this.StringEncoding, 0, m_Owner);
+                return new CrestronString(Remove(length, false), this.StringEncoding, 0, m_Owner);
             }
             finally
             {
@@ -692,13 +680,10 @@ namespace Crestron.Logos.SplusObjects
         public int Gather(int length, CrestronString dest, int timeout)
         {
             Stopwatch sw = null;
-            int buffLen;
             bool ret = true;
             int oldPriority = 0;
             try
             {
-                buffLen = length;
-
                 #region Set Thread Attributes
                 ret = AdjustThreadPriorityForStartOfGather(ref oldPriority);
                 #endregion
@@ -722,7 +707,7 @@ namespace Crestron.Logos.SplusObjects
                     return -1; 
                 }
 
-                while (Value.Length < buffLen)
+                while (Value.Length < length)
                 {
                     if (sw != null)
                     {
@@ -767,7 +752,7 @@ namespace Crestron.Logos.SplusObjects
 
                 }
 
-                dest.UpdateValue(Remove(buffLen, false));
+                dest.UpdateValue(Remove(length, false));
 
                 return 0; 
             }
@@ -1073,8 +1058,7 @@ namespace Crestron.Logos.SplusObjects
             if (_gatherAsyncMatchCriteria.CheckForMatch(this.Value, out outBufferData))
             {
                 
-                GatherEventArgs args = new GatherEventArgs(outBufferData.ToString(), 1u, this);
-                this.retriggerArgs = args;
+                this.retriggerArgs = new GatherEventArgs(outBufferData.ToString(), 1u, this);
             }
 
             CheckOrSetGatherAsyncState();
