@@ -153,7 +153,7 @@ namespace Crestron.Logos.SplusObjects
             }
             catch (Exception e)
             {
-                this.m_Owner.Error(Crestron.Infrastructure.ErrorLogger.ECrestronErrorLevels.e_CRESTRON_ERROR_WARNING, "Exception in GetStringFragmentForError():{0}", (object)e);
+                this.m_Owner.Error(Crestron.Infrastructure.ErrorLogger.ECrestronErrorLevels.e_CRESTRON_ERROR_WARNING, "Exception in GetStringFragmentForError():{0}", e);
             }
 
             return dataStr;

@@ -634,7 +634,7 @@ namespace Crestron.Logos.SplusObjects
             destOffset += blockSize;
 
             // The data starts 4 bytes past srcOffset; destOffset returns 4 plus the data bytes.
-            Buffer.BlockCopy(source, (int)(srcOffset + 4), dest, (int)0, blockSize);
+            Buffer.BlockCopy(source, srcOffset + 4, dest, 0, blockSize);
         }
 
         /// <summary>
@@ -679,7 +679,7 @@ namespace Crestron.Logos.SplusObjects
 
             destOffset += blockSize;
 
-            Buffer.BlockCopy(source, (int)(srcOffset + 4), dest, (int)0, blockSize);
+            Buffer.BlockCopy(source, srcOffset + 4, dest, 0, blockSize);
         }
 
         /// <summary>
@@ -730,7 +730,7 @@ namespace Crestron.Logos.SplusObjects
 
             destOffset += blockSize;
 
-            Buffer.BlockCopy(source, (int) (srcOffset + 8), dest, (int) 0, blockSize);
+            Buffer.BlockCopy(source, srcOffset + 8, dest, 0, blockSize);
         }
 
         /// <summary>
@@ -785,7 +785,7 @@ namespace Crestron.Logos.SplusObjects
 
             destOffset += blockSize;
 
-            Buffer.BlockCopy(source, (int)(srcOffset + 8), dest, (int)0, blockSize);
+            Buffer.BlockCopy(source, srcOffset + 8, dest, 0, blockSize);
         }
 
         internal static byte[] ConvertToByteArray<T>(this SplusStructureBase Structure, T[,] arr)
@@ -806,8 +806,8 @@ namespace Crestron.Logos.SplusObjects
                 return null;
             }
             var tVal = arr[0, 0];
-            int numElements = (int)arr.Length;
-            int byteLen = (int)(numElements * Marshal.SizeOf(tVal));
+            int numElements = arr.Length;
+            int byteLen = numElements * Marshal.SizeOf(tVal);
             finalArrayLen = byteLen + 8;
 
             if (byteArr == null)
