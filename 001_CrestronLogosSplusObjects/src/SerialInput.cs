@@ -135,7 +135,7 @@ namespace Crestron.Logos.SplusObjects
                 }
                 else { str = data; }
                 //Convert to ascii and for non-printable chars, put hex code in brackets
-                Byte[] bytes = System.Text.Encoding.GetEncoding(28591).GetBytes(str);
+                Byte[] bytes = System.Text.Encoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE).GetBytes(str);
                 foreach (Byte bite in bytes)
                 {
                     // Only bytes 33..126 are shown as text. Space and control bytes appear as hex,
@@ -554,7 +554,7 @@ namespace Crestron.Logos.SplusObjects
                 else
                 {
                     currentPriority = NativeInterop.CoreDLL.GetCurrentThreadPriority();
-                    NativeInterop.CoreDLL.SetThreadPriority(Thread.CurrentThread, 150);
+                    NativeInterop.CoreDLL.SetThreadPriority(Thread.CurrentThread, SplusObject.SPLUS_INITIAL_PRIORITY);
                 }
             }
             return changedWhileWaiting;

@@ -220,7 +220,7 @@ namespace Crestron.Logos.SplusObjects
             {
                 // Reserves the first 4 bytes for the total length, which is written last, once it
                 // is known.
-                locationIdx = 4;
+                locationIdx = SplusStructureBase.OFFSET_FROM_LEN_FIELD;
             }
 
             int localLen = 0;
@@ -543,7 +543,7 @@ namespace Crestron.Logos.SplusObjects
                                 {
                                     // Code page 28591 maps each byte to one char, so bytes 0–255
                                     // come back unchanged.
-                                    crestStr = Encoding.GetEncoding(28591).GetString(localBuffer, srcOffset + destOffset, tempStringLen);
+                                    crestStr = Encoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE).GetString(localBuffer, srcOffset + destOffset, tempStringLen);
                                 }
                                 tempCrestString.UpdateValue(crestStr, (CrestronStringEncoding)tempEncoding);
                                 if (shouldUseFixedOffset == true)
@@ -846,7 +846,7 @@ namespace Crestron.Logos.SplusObjects
             if (stringToCheck.StringEncoding == CrestronStringEncoding.eEncodingASCII)
             {
                 byte[] encoding = BitConverter.GetBytes((uint)stringToCheck.StringEncoding);
-                byte[] allChars = Encoding.GetEncoding(28591).GetBytes(stringToCheck.Value.ToString()); // change to binary encoding to map ANSI to 0-255
+                byte[] allChars = Encoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE).GetBytes(stringToCheck.Value.ToString()); // change to binary encoding to map ANSI to 0-255
                 // In the fixed layout an ASCII slot is MaxCapacity bytes, and the text is cut to
                 // fit, e.g. capacity 8 with 5 chars gives 4 + 4 + 8 = 16.
                 int idx = (useFixedOffsets == true) ? stringToCheck.MaxCapacity : allChars.Length;
@@ -1097,7 +1097,7 @@ namespace Crestron.Logos.SplusObjects
                         if (tempCStr.StringEncoding == CrestronStringEncoding.eEncodingASCII)
                         {
                             byte[] encoding = BitConverter.GetBytes((uint)tempCStr.StringEncoding);
-                            byte[] allChars = Encoding.GetEncoding(28591).GetBytes(tempCStr.Value.ToString());
+                            byte[] allChars = Encoding.GetEncoding(SplusInterfaceConstants.CODE_PAGE_TO_USE).GetBytes(tempCStr.Value.ToString());
                             // In the fixed layout the slot is MaxCapacity bytes and the length
                             // field holds the truncated char count; any bytes past the text are
                             // left as they were in retval.

@@ -93,7 +93,7 @@ namespace Crestron.Logos.SplusObjects
                 {
                     // The timer is stopped before the stopwatch restarts, so the measured time
                     // stays aligned with the new due time.
-                    m_Timer.Change(-1, -1);
+                    m_Timer.Change(Timeout.Infinite, Timeout.Infinite);
                     if (st != null)
                     {
                         st.Start();
@@ -165,7 +165,7 @@ namespace Crestron.Logos.SplusObjects
                     else
                         m_iWaitTime = 0;
                     m_eWaitStatus = WaitStatusEnum.WAIT_TIMER_PAUSED;
-                    m_Timer.Change(-1, -1);
+                    m_Timer.Change(Timeout.Infinite, Timeout.Infinite);
                 }
             }
             catch
@@ -198,7 +198,7 @@ namespace Crestron.Logos.SplusObjects
                 
                 if (m_eWaitStatus == WaitStatusEnum.WAIT_TIMER_RUNNING)
                 {
-                    m_Timer.Change(-1, -1);
+                    m_Timer.Change(Timeout.Infinite, Timeout.Infinite);
                 }
                 if (m_Timer != null)
                 {
