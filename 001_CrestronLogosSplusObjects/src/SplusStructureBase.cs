@@ -101,21 +101,21 @@ namespace Crestron.Logos.SplusObjects
             if (this.Owner.ModuleKeepAlive != null) this.Owner.ModuleKeepAlive();
 
             // Get ALL Splus Struct attributes
-            foreach (System.Reflection.FieldInfo prop in this.GetType().GetFields())
+            foreach (System.Reflection.FieldInfo field in this.GetType().GetFields())
             {
                 //skip the attribute lists
-                if (prop.Name == "attributesByIndex" || prop.Name == "attributesByOffset") continue;
+                if (field.Name == "attributesByIndex" || field.Name == "attributesByOffset") continue;
 
-                object[] attributes = prop.GetCustomAttributes(typeof(SplusStructAttribute), true);
+                object[] attributes = field.GetCustomAttributes(typeof(SplusStructAttribute), true);
                 if (attributes.Length == 1)
                 {
                     SplusStructAttribute splusAttribute = (SplusStructAttribute)attributes[0];
-                    if (prop.FieldType.IsArray)
+                    if (field.FieldType.IsArray)
                     {
                         splusAttribute.IsArray = true;
                     }
 
-                    splusAttribute.Field = prop;
+                    splusAttribute.Field = field;
                     this.attributesByIndex.Add(splusAttribute.Index, splusAttribute);
 
                     if (splusAttribute.IsNV && !this.m_bIsStructureVolatile)
