@@ -21,7 +21,7 @@ namespace Crestron.Logos.SplusObjects
         /// <summary>
         /// volatile because the flag is set on disable and read on the receive path.
         /// </summary>
-        private volatile bool m_bDumpIncomingData;
+        private volatile bool m_bDumpIncomingData; // CSPL-15
         internal IPAddress udpAddress;
 
         /// <summary>
