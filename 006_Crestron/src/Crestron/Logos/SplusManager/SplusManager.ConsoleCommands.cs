@@ -1,7 +1,6 @@
 namespace Crestron.Logos.SplusManager
 {
     using Amib.Threading;
-    using Amib.Threading.Internal;
     using Crestron.Console;
     using Crestron.Infrastructure;
     using Crestron.Logos.SplusObjects;
