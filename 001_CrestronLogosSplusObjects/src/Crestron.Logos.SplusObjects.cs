@@ -86,8 +86,8 @@ namespace Crestron.Logos.SplusObjects
                 {
                     int StringFree = m_bufferSize - SocketRxBuf.Len();
                     // With a 1000-byte buffer holding 990 bytes this gives 99.
-                    float PercentFull_Temp = ((((float)(m_bufferSize - StringFree)) / m_bufferSize) * 100);
-                    if (PercentFull_Temp < SocketRxBuf.BUFFER_FULL_PERCENT_LIMIT)
+                    float PercentFull = ((((float)(m_bufferSize - StringFree)) / m_bufferSize) * 100);
+                    if (PercentFull < SocketRxBuf.BUFFER_FULL_PERCENT_LIMIT)
                     {
                         if (StringFree >= incomingMessageLength) {
                             if (SocketRxBuf.StringEncoding == CrestronStringEncoding.eEncodingUTF16) {
